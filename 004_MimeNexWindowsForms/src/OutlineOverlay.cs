@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace MimeNex.Windows.Forms
+{
+    /// <summary>
+    /// Overlay that draws coloured frames around registered controls. Magenta is the transparency
+    /// key, so only the frames show and anything painted magenta becomes see-through.
+    /// </summary>
+    public class OutlineOverlay : Overlay
+    {
+        private Dictionary<Control, Color> outlines;
+
+        public OutlineOverlay()
+            : base()
+        {
+            outlines = new Dictionary<Control, Color>();
+
+            BackColor = Color.Magenta;
+            TransparencyKey = BackColor;
+        }
+
+        public void SetOutline(Control control, Color color)
+        {
+            if (control == null)
+                throw new ArgumentNullException("control");
+
+            // Color.Empty removes the control's outline; any other colour adds or replaces it.
+            if (color != Color.Empty)
+                outlines[control] = color;
+            else
+                outlines.Remove(control);
+
+            // The overlay hides when the last outline goes and is shown, linked to the control's
+            // form, when the first one is added.
+            if (Visible)
+            {
+                if (outlines.Count == 0)
+                    Hide();
+                else
+                    Invalidate();
+            }
+            else if (outlines.Count != 0)
+            {
+                ShowLink(control.FindForm());
+            }
+        }
+
+        protected override void OnMouseForwarding(CancelEventArgs e)
+        {
+            base.OnMouseForwarding(e);
+
+            // Always let mouse input pass through to the controls beneath.
+            e.Cancel = false;
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+
+            foreach (var entry in outlines)
+            {
+                Control control = entry.Key;
+                Color color = entry.Value;
+
+                // Control.Location is relative to its parent, so it goes through screen
+                // coordinates into overlay coordinates. The control must still have a Parent.
+                Point outlineLocation = PointToClient(control.Parent.PointToScreen(control.Location));
+                Rectangle rectangle = new Rectangle(outlineLocation, control.Size);
+
+
+
+                using (Pen pen = new Pen(color, 2))
+                {
+                    // Inflating by 2 puts the 2-pixel frame just outside the control's bounds
+                    // instead of over its edge.
+                    rectangle.Inflate(2, 2);
+                    e.Graphics.DrawRectangle(pen, rectangle);
+                }
+            }
+        }
+    }
+}
