@@ -32,7 +32,7 @@ namespace MimeNex.KalenderSync
             if (args.Length == 0)
             {
                 WindowApp.License = LicenseBase<License, LicenseContext>.Instance;
-                WindowApp.RunSingle(AppScope.USER, "", WindowApp.PromptForLicense(() => new MainWindow()));
+                WindowApp.RunSingle(AppScope.Session, "", WindowApp.PromptForLicense(() => new MainWindow()));
 
                 return;
             }

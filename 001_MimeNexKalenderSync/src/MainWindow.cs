@@ -56,7 +56,9 @@ namespace MimeNex.KalenderSync
             this.config = Config.Instance;
             this.interfaceConfigs = new Dictionary<InterfaceConfig, string>();
             this.currentUserName = WindowsIdentity.GetCurrent().Name;
-            this.currentUserSid = WindowsIdentity.GetCurrent().User.Value;
+            // Mono has no SID for the login; the login name is the per-user value there.
+            try { this.currentUserSid = WindowsIdentity.GetCurrent().User.Value; }
+            catch (NotImplementedException) { this.currentUserSid = this.currentUserName; }
 
             this.InitializeComponent();
 
@@ -65,6 +67,7 @@ namespace MimeNex.KalenderSync
 
             MenuItem extrasMenuItem = this.AddMenuItem("Extras", null);
             this.AddMenuItem(extrasMenuItem, "Vergangene Termine synchronisieren...", () => this.ShowPastSyncWindow());
+            this.AddMenuItem(extrasMenuItem, "Doppelte Termine löschen...", () => this.EraseDuplicates());
 
             MenuItem helpMenuItem = this.AddMenuItem("Hilfe", null);
             this.AddMenuItem(helpMenuItem, "Lizenz...", () => this.ShowLicenseDialog());

@@ -134,7 +134,7 @@ namespace MimeNex.KalenderSync
                 // run then has nothing to do and stops.
                 if (!string.IsNullOrEmpty(globalState) && globalState == currentFullState)
                 {
-                    if (this.interfaceMode == InterfaceMode.Default)
+                    if (this.interfaceMode == InterfaceMode.FullSynchronization)
                         this.interfaceMode = InterfaceMode.RemoteUpdate;
                     else if (this.interfaceMode == InterfaceMode.LocalUpdate)
                         return false;

@@ -290,7 +290,7 @@ namespace MimeNex.Windows.Forms
         private void Draw(Graphics graphics, ExPushButtonState state)
         {
             //1）绘制背景
-            if (ButtonRenderer.IsBackgroundPartiallyTransparent(state))
+            if (ButtonRenderer.IsBackgroundPartiallyTransparent((PushButtonState)state))
                 ButtonRenderer.DrawParentBackground(graphics, ClientRectangle, this);
             else
                 graphics.Clear(BackColor);
@@ -299,7 +299,7 @@ namespace MimeNex.Windows.Forms
                 graphics,
                 ClientRectangle,
                 Focused && ShowFocusCues,
-                state);
+                (PushButtonState)state);
 
             //2）得到文本颜色和矩形区域
             Color foreColor;

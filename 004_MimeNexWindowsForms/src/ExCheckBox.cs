@@ -127,6 +127,15 @@ namespace MimeNex.Windows.Forms
             UpdateVisualState();
         }
 
+        /// <summary>
+        /// Mono raises only CheckedChanged when Checked is set, so the glyph is updated here too.
+        /// </summary>
+        protected override void OnCheckedChanged(EventArgs e)
+        {
+            base.OnCheckedChanged(e);
+            UpdateVisualState();
+        }
+
         protected override void OnMouseMove(MouseEventArgs mevent)
         {
             base.OnMouseMove(mevent);

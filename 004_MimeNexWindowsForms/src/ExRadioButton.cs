@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 
-
+using MimeNex.Windows.Drawing;
 
 using System.Windows.Forms.VisualStyles;
 

@@ -58,7 +58,7 @@ namespace MimeNex.Windows.Forms
         /// </returns>
         public static bool RunSingle(Func<Form> createForm)
         {
-            return RunSingle(AppScope.InteractiveSession, "", createForm);
+            return RunSingle(AppScope.Session, "", createForm);
         }
 
         /// <summary>

@@ -124,9 +124,7 @@ namespace MimeNex.Net {
 
         private void WriteNumber(double number)
         {
-            // This uses the current culture's ToString, so a culture with a comma decimal
-            // separator writes 1,5 rather than 1.5.
-            _textWriter.Write(number.ToString());
+            _textWriter.Write(number.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         private void WriteString(string str)

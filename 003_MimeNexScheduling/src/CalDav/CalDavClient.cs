@@ -124,15 +124,16 @@ namespace MimeNex.Scheduling.CalDav {
 		}
 
 		/// <summary>
-		/// Keeps only resources whose content type contains text/calendar, which leaves out the
-		/// collection itself and any non-calendar members.
+		/// Keeps only resources whose content type contains text/calendar, which leaves out any
+		/// non-calendar members, and leaves out the collection itself, which some servers also
+		/// give that content type.
 		/// </summary>
 		private List<string> GetCalendarPathes(List<CalDavResource> resources) {
 			var pathes = new List<string>();
 
 			foreach (var resource in resources) {
 				var contentType = resource.GetPropery("getcontenttype");
-				if (contentType != null && contentType.Contains("text/calendar")) {
+				if (contentType != null && contentType.Contains("text/calendar") && resource.Path != baseUri.AbsolutePath) {
 					pathes.Add(resource.Path);
 				}
 			}
@@ -166,7 +167,7 @@ namespace MimeNex.Scheduling.CalDav {
 
 			foreach (var resource in resources) {
 				var contentType = resource.GetPropery("getcontenttype");
-				if (contentType != null && contentType.Contains("text/calendar")) {
+				if (contentType != null && contentType.Contains("text/calendar") && resource.Path != baseUri.AbsolutePath) {
 				  var eTag = resource.GetPropery("getetag");
 				  if (eTag != null) {
 				    // Add throws if the multistatus lists the same href twice.
@@ -249,12 +250,13 @@ namespace MimeNex.Scheduling.CalDav {
 						}
 					}
 
-					// A create succeeds only with 201. An update succeeds with 200 or 204.
+					// A create succeeds only with 201. An update succeeds with 200 or 204, or with
+					// 201 from servers that answer every PUT with it.
 					if (string.IsNullOrEmpty(eTag)) {
 						return ((int)response.StatusCode == 201);
 					}
 					else {
-						return (((int)response.StatusCode == 200) || ((int)response.StatusCode == 204));
+						return (((int)response.StatusCode == 200) || ((int)response.StatusCode == 204) || ((int)response.StatusCode == 201));
 					}
 				}
 			}
@@ -414,7 +416,8 @@ namespace MimeNex.Scheduling.CalDav {
 				request.Headers.Add("If-None-Match", "*");
 			}
 			else {
-				request.Headers.Add("If-Match", eTag);
+				// ETags are kept without their quotes, so they are quoted again here.
+				request.Headers.Add("If-Match", eTag == "*" ? eTag : "\"" + eTag + "\"");
 			}
 
 			using (var stream = request.GetRequestStream()) {
@@ -433,7 +436,7 @@ namespace MimeNex.Scheduling.CalDav {
 			}
 			// Always sends If-Match. With the default "*" the delete goes ahead for any existing
 			// version.
-			request.Headers.Add("If-Match", eTag);
+			request.Headers.Add("If-Match", eTag == "*" ? eTag : "\"" + eTag + "\"");
 
 			return (HttpWebResponse)request.GetResponse();
 		}

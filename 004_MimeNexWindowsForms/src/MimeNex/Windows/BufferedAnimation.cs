@@ -22,7 +22,7 @@ namespace MimeNex.Windows
                 // The export is looked up only on first access and the result is cached for all
                 // instances.
                 if (!isSupported.HasValue)
-                    isSupported = NativeMethod.Exists("uxtheme.dll", "BufferedPaintInit");
+                    isSupported = NativeMethods.Exists("uxtheme.dll", "BufferedPaintInit");
                 return isSupported.Value;
             }
         }

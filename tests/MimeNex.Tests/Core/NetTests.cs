@@ -1,0 +1,65 @@
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Threading;
+using MimeNex.Net;
+using Xunit;
+
+namespace MimeNex.Tests.Core
+{
+    public class NetTests
+    {
+        [Fact]
+        public void JsonWrittenByWriterReadsBackThroughReader()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            // The program runs on German systems, where the decimal separator is a comma.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                JsonValue value = new JsonObject
+                {
+                    { "text", "Zeile 1\n\"Zitat\" \\ \u0001 Ä" },
+                    { "number", 1.5 },
+                    { "list", new JsonValue[] { 1, true, false, JsonValue.Null, new JsonObject() } },
+                };
+                var stream = new MemoryStream();
+                using (var writer = new JsonWriter(stream, new UTF8Encoding(false)))
+                {
+                    writer.Write(value);
+                }
+
+                JsonObject read;
+                using (var reader = new JsonReader(new MemoryStream(stream.ToArray()), Encoding.UTF8))
+                {
+                    read = reader.Read().ToObject();
+                }
+
+                Assert.Equal("Zeile 1\n\"Zitat\" \\ \u0001 Ä", read["text"].ToString());
+                Assert.Equal(1.5, read["number"].ToDouble());
+                var list = read["list"].ToArray();
+                Assert.Equal(1, list[0].ToInt32());
+                Assert.True(list[1].ToBoolean());
+                Assert.False(list[2].ToBoolean());
+                Assert.Equal(JsonValueType.Null, list[3].Type);
+                Assert.Empty(list[4].ToObject());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void JsonReaderRejectsMalformedText()
+        {
+            foreach (var text in new[] { "{\"a\":}", "[1,2", "tru", "\"open" , "{} x" })
+            {
+                using (var reader = new JsonReader(new MemoryStream(Encoding.UTF8.GetBytes(text)), Encoding.UTF8))
+                {
+                    Assert.Throws<System.FormatException>(() => reader.Read());
+                }
+            }
+        }
+    }
+}

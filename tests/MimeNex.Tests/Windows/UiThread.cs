@@ -1,0 +1,143 @@
+using System;
+using System.Drawing;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace MimeNex.Tests.Windows
+{
+    /// <summary>
+    /// Windows Forms under Mono wants a single UI thread: every test that creates controls runs its
+    /// UI work through this one STA thread with a message loop, and waits on its own thread for
+    /// what happens there asynchronously.
+    /// </summary>
+    public static class UiThread
+    {
+        private static readonly object syncRoot = new object();
+        private static Control marshal;
+
+        /// <summary>
+        /// Runs an action on the UI thread and rethrows what it throws.
+        /// </summary>
+        public static void Run(Action action)
+        {
+            Run(() =>
+            {
+                action();
+                return 0;
+            });
+        }
+
+        /// <summary>
+        /// Runs a function on the UI thread and returns its result or rethrows what it throws.
+        /// </summary>
+        public static T Run<T>(Func<T> function)
+        {
+            T result = default(T);
+            Exception error = null;
+            GetMarshal().Invoke((MethodInvoker)(() =>
+            {
+                try
+                {
+                    result = function();
+                }
+                catch (Exception exception)
+                {
+                    error = exception;
+                }
+            }));
+            if (error != null)
+                ExceptionDispatchInfo.Capture(error).Throw();
+            return result;
+        }
+
+        /// <summary>
+        /// Waits, with the UI thread's message loop running, until the condition checked on the UI
+        /// thread holds; fails after the timeout.
+        /// </summary>
+        public static void WaitUntil(Func<bool> condition, string what, int timeoutMilliseconds = 10000)
+        {
+            DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);
+            while (!Run(condition))
+            {
+                if (DateTime.UtcNow > end)
+                    Assert.True(false, "Timed out waiting until " + what + ".");
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// Paints a control into a bitmap of its size.
+        /// </summary>
+        public static Bitmap Paint(Control control)
+        {
+            Bitmap bitmap = new Bitmap(control.Width, control.Height);
+            control.DrawToBitmap(bitmap, new Rectangle(Point.Empty, control.Size));
+            return bitmap;
+        }
+
+        /// <summary>
+        /// Counts the pixels of exactly the given colour.
+        /// </summary>
+        public static int CountPixels(Bitmap bitmap, Color color)
+        {
+            int count = 0;
+            for (int y = 0; y < bitmap.Height; y++)
+                for (int x = 0; x < bitmap.Width; x++)
+                    if (bitmap.GetPixel(x, y).ToArgb() == color.ToArgb())
+                        count++;
+            return count;
+        }
+
+        /// <summary>
+        /// Counts the distinct colours, to tell a painted control from a blank one.
+        /// </summary>
+        public static int CountColors(Bitmap bitmap)
+        {
+            var colors = new System.Collections.Generic.HashSet<int>();
+            for (int y = 0; y < bitmap.Height; y++)
+                for (int x = 0; x < bitmap.Width; x++)
+                    colors.Add(bitmap.GetPixel(x, y).ToArgb());
+            return colors.Count;
+        }
+
+        private static Control GetMarshal()
+        {
+            lock (syncRoot)
+            {
+                if (marshal == null)
+                {
+                    using (var ready = new ManualResetEvent(false))
+                    {
+                        var thread = new Thread(() =>
+                        {
+                            Application.EnableVisualStyles();
+                            var control = new Control();
+                            control.CreateControl();
+                            marshal = control;
+                            ready.Set();
+                            Application.Run();
+                        });
+                        thread.SetApartmentState(ApartmentState.STA);
+                        thread.IsBackground = true;
+                        thread.Name = "Windows Forms tests";
+                        thread.Start();
+                        ready.WaitOne();
+                    }
+                }
+                return marshal;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The Windows Forms tests run one after another, so that no two of them show windows at the
+    /// same time.
+    /// </summary>
+    [CollectionDefinition(Name, DisableParallelization = true)]
+    public class WindowsFormsCollection
+    {
+        public const string Name = "Windows Forms";
+    }
+}
