@@ -122,8 +122,8 @@ namespace MimeNex.KalenderSync
 			var syncTokens = GetString(reader, "sync").Split('\n');
 			return new Appointment {
 				Id = (int)reader["id"],
-				StartTime = DateTime.SpecifyKind(date + GetTimeSpan(reader, "uhrzeit"), DateTimeKind.Utc),
-				EndTime = DateTime.SpecifyKind(date + GetTimeSpan(reader, "uhrzeit2"), DateTimeKind.Utc),
+				StartTime = DateTime.SpecifyKind(date + GetTimeSpan(reader, "uhrzeit"), DateTimeKind.Local),
+				EndTime = DateTime.SpecifyKind(date + GetTimeSpan(reader, "uhrzeit2"), DateTimeKind.Local),
 				Summary = GetString(reader, "kurzbeschreibung"),
 				Note = GetString(reader, "bemerkung"),
 				Patient = reader["pid"] != DBNull.Value ? CreatePatient(reader) : null,
@@ -229,7 +229,7 @@ namespace MimeNex.KalenderSync
 		/// </summary>
 		private DateTimePeriod DeserializeRecurrenceId(string str)
 		{
-			return new DateTimePeriod(new DateTime(BitConverter.ToInt64(Convert.FromBase64String(str), 0), DateTimeKind.Utc), true);
+			return new DateTimePeriod(new DateTime(BitConverter.ToInt64(Convert.FromBase64String(str), 0), DateTimeKind.Local), true);
 		}
 
 		/// <summary>

@@ -569,7 +569,6 @@ namespace MimeNex.KalenderSync
             this.intervalMinutesBox.Name = "intervalMinutesBox";
             this.intervalMinutesBox.Size = new Size(52, 23);
             this.intervalMinutesBox.TabIndex = 1;
-            this.intervalMinutesBox.TextAlign = HorizontalAlignment.Right;
             this.intervalMinutesBox.Value = new decimal(new int[] { 10, 0, 0, 0 });
             // 
             // exLabel1
@@ -608,7 +607,7 @@ namespace MimeNex.KalenderSync
             this.tableLayoutPanel1.Controls.Add(this.interfaceComboBox, 1, 1);
             this.tableLayoutPanel1.Controls.Add(this.therapistComboBox, 1, 0);
             this.tableLayoutPanel1.Controls.Add(this.addButton, 1, 2);
-            this.tableLayoutPanel1.Dock = DockStyle.Fill;
+            this.tableLayoutPanel1.Dock = DockStyle.Top;
             this.tableLayoutPanel1.Location = new Point(3, 19);
             this.tableLayoutPanel1.Name = "tableLayoutPanel1";
             this.tableLayoutPanel1.RowCount = 3;

@@ -66,6 +66,12 @@ namespace MimeNex.Scheduling.ICalendar
             get { return recurrenceRule != null && recurrenceRule.Count == 0 && recurrenceRule.Until == DateTime.MaxValue; }
         }
 
+        // Occurrences are local, so a UTC end point is compared in local time too.
+        DateTime LocalUntil
+        {
+            get { return recurrenceRule.Until.Kind == DateTimeKind.Utc ? recurrenceRule.Until.ToLocalTime() : recurrenceRule.Until; }
+        }
+
         public bool IsMinimumDaily
         {
             get { return recurrenceRule == null || recurrenceRule.Frequency >= RecurrenceFrequency.DAILY; }
@@ -204,7 +210,7 @@ namespace MimeNex.Scheduling.ICalendar
             // occurrence. Datetimes at or before it are dropped so that nothing is repeated.
             while (queue.Count == 0)
             {
-                if (recurrenceRule.Until != DateTime.MaxValue && nextIntervalStart > recurrenceRule.Until)
+                if (recurrenceRule.Until != DateTime.MaxValue && nextIntervalStart > LocalUntil)
                     return false;
                 foreach (DateTime dateTime in GetDateTimesOfInterval(nextIntervalStart))
                     if (dateTime > nextDateTime)
@@ -215,7 +221,7 @@ namespace MimeNex.Scheduling.ICalendar
             queue.RemoveLast();
             // Until is checked per occurrence as well, because an interval may start before Until
             // while containing datetimes after it.
-            if (recurrenceRule.Until != DateTime.MaxValue && nextDateTime > recurrenceRule.Until)
+            if (recurrenceRule.Until != DateTime.MaxValue && nextDateTime > LocalUntil)
                 return false;
             counter++;
             return true;
@@ -371,13 +377,14 @@ namespace MimeNex.Scheduling.ICalendar
                 // (3) and day 5 gives (3+4)%7 = 0, Sunday.
                 var dayOfWeek = (DayOfWeek)((((int)firstDayOfWeek) + day - 1) % 7);
                 // Counts weeks of the interval, not calendar weeks: days 1 to 7 are week 1.
-                // weekReverse is the matching count from the end, for positive positions only.
+                // weekReverse is the matching count from the end, which negative positions
+                // select: -1 is the last such weekday.
                 var week = (day - 1) / 7 + 1;
                 var weekReverse = (daysInInterval - day) / 7 + 1;
 
                 foreach (var recurrenceDay in recurrenceRule.ByDay)
                     if (recurrenceDay.DayOfWeek == dayOfWeek)
-                        if (recurrenceDay.Position == 0 || recurrenceDay.Position == week || recurrenceDay.Position == weekReverse)
+                        if (recurrenceDay.Position == 0 || recurrenceDay.Position == week || recurrenceDay.Position == -weekReverse)
                         {
                             daysOfInterval.Add(day);
                             break;

@@ -14,11 +14,12 @@ namespace MimeNex.Tests.KalenderSync
     [Collection("Host")]
     public class CalDavSyncTests : IDisposable
     {
-        private readonly RadicaleServer server = new RadicaleServer();
+        private readonly RadicaleServer server;
 
         public CalDavSyncTests()
         {
             Host.Prepare();
+            server = new RadicaleServer();
         }
 
         public void Dispose()
@@ -78,9 +79,9 @@ namespace MimeNex.Tests.KalenderSync
             Assert.Equal("Fischer, Lena", Events(sophie).Single().Summary);
 
             // Added, edited and deleted on the server.
-            Put(anna + "added.ics", "added", "DTSTART:" + today + "T140000Z\nDTEND:" + today + "T150000Z\nSUMMARY:Wagner\\, Peter\nDESCRIPTION:Bezeichnung: Kontrolle");
+            Put(anna + "added.ics", "added", "DTSTART:" + today + "T140000\nDTEND:" + today + "T150000\nSUMMARY:Wagner\\, Peter\nDESCRIPTION:Bezeichnung: Kontrolle");
             var jonasEvent = Events(jonas).Single();
-            Put(jonas + jonasEvent.Uid + ".ics", jonasEvent.Uid, "DTSTART:" + today + "T100000Z\nDTEND:" + today + "T110000Z\nSUMMARY:Wagner\\, Peter\nLAST-MODIFIED:20260101T000000Z");
+            Put(jonas + jonasEvent.Uid + ".ics", jonasEvent.Uid, "DTSTART:" + today + "T100000\nDTEND:" + today + "T110000\nSUMMARY:Wagner\\, Peter\nLAST-MODIFIED:20260101T000000Z");
             // Edited and deleted in the book.
             Host.Execute("UPDATE behandlungstermin SET kurzbeschreibung = 'Nachsorge' WHERE id = " + sophieTreatment);
 
@@ -109,14 +110,14 @@ namespace MimeNex.Tests.KalenderSync
             var sophie = server.CreateCalendar("sophie");
             var google = IcsSyncTests.Link(3, InterfaceType.GoogleCalDav, sophie);
             google.SetPassword("oauth-token");
-            Put(sophie + "weekly.ics", "weekly", "DTSTART:" + start + "T070000Z\nDTEND:" + start + "T080000Z\nRRULE:FREQ=WEEKLY;COUNT=4\nSUMMARY:Fischer\\, Lena\nDESCRIPTION:Bezeichnung: Gruppe");
+            Put(sophie + "weekly.ics", "weekly", "DTSTART:" + start + "T070000\nDTEND:" + start + "T080000\nRRULE:FREQ=WEEKLY;COUNT=4\nSUMMARY:Fischer\\, Lena\nDESCRIPTION:Bezeichnung: Gruppe");
 
             AppLauncher.Synchronize(google);
 
             // From the window's start on: a week ago, today and in a week.
             Assert.Equal(3L, Host.Execute("SELECT count(*) FROM behandlungstermin WHERE therapeut = 3 AND patient = 3 AND kurzbeschreibung = 'Gruppe' AND uhrzeit = '07:00'"));
 
-            Host.Execute("DELETE FROM behandlungstermin WHERE therapeut = 3 AND datum = CURRENT_DATE");
+            Host.Execute(string.Format("DELETE FROM behandlungstermin WHERE therapeut = 3 AND datum = '{0:yyyy-MM-dd}'", DateTime.Today));
             AppLauncher.Synchronize(google);
 
             var weekly = Events(sophie).Single(x => x.RecurrenceId == null);

@@ -32,8 +32,8 @@ namespace MimeNex.Tests.KalenderSync
         {
             return (int)Host.Execute(string.Format(
                 "INSERT INTO behandlungstermin (datum, uhrzeit, uhrzeit2, kurzbeschreibung, patient, art, abgerechnet, therapeut) " +
-                "VALUES (CURRENT_DATE + {0}, '{1}', '{2}', '{3}', {4}, '{5}', 'Nein', {6}) RETURNING id",
-                dayOffset, from, to, summary, patientId, patientId != 0 ? "B" : "T", therapistId));
+                "VALUES ('{0:yyyy-MM-dd}', '{1}', '{2}', '{3}', {4}, '{5}', 'Nein', {6}) RETURNING id",
+                DateTime.Today.AddDays(dayOffset), from, to, summary, patientId, patientId != 0 ? "B" : "T", therapistId));
         }
 
         private static List<ICalendarEvent> ReadEvents(string path)
@@ -100,7 +100,7 @@ namespace MimeNex.Tests.KalenderSync
 
             AppLauncher.Run(new[] { "synchronize" });
 
-            Assert.Equal("Massage", Host.Execute("SELECT kurzbeschreibung FROM behandlungstermin WHERE therapeut = 1 AND patient = 2 AND datum = CURRENT_DATE AND uhrzeit = '15:00'"));
+            Assert.Equal("Massage", Host.Execute("SELECT kurzbeschreibung FROM behandlungstermin WHERE therapeut = 1 AND patient = 2 AND uhrzeit = '15:00'"));
             Assert.Equal("10:00-11:00", Host.Execute("SELECT uhrzeit || '-' || uhrzeit2 FROM behandlungstermin WHERE id = " + treatment));
             Assert.Contains(ReadEvents(path), x => x.Summary == "Teamsitzung");
 

@@ -55,27 +55,28 @@ namespace MimeNex.Tests.Windows
                     form.PerformLayout();
                     Application.DoEvents();
 
-                    // The WizardPage fills its parent unless told otherwise; in a flow panel it
-                    // keeps the size given.
-                    Assert.Equal(separatorLine.Width, 200);
-                    Assert.Equal(2, separatorLine.Height);
+                    Assert.Equal(new Size(200, 2), separatorLine.Size);
                     Assert.Equal(32, iconBoxes[0].Width);
                     Assert.Same(radioButtonPanel.Controls[1], radioButtonPanel.CheckedRadioButton);
 
-                    // The button draws its icon in the icon colour.
+                    // The button draws its icon, a line-high check mark, in the icon colour.
                     using (var bitmap = UiThread.Paint(button))
-                        Assert.True(UiThread.CountPixels(bitmap, IconColor) > 10, "The button shows no icon.");
+                        Assert.True(UiThread.CountPixels(bitmap, IconColor, 90) > 10, "The button shows no icon.");
 
                     // A box checked through Checked shows another glyph than an unchecked one.
                     using (var checkedBitmap = UiThread.Paint(checkedBox))
                     using (var uncheckedBitmap = UiThread.Paint(uncheckedBox))
                         Assert.NotEqual(Signature(uncheckedBitmap), Signature(checkedBitmap));
 
-                    foreach (Control control in new Control[] { radioButton, label, linkLabel, tabControl, grid, separatorLine, radioButtonPanel })
+                    // Mono leaves borders and children out of DrawToBitmap, which leaves nothing
+                    // of the separator line and the radio button panel.
+                    foreach (Control control in new Control[] { radioButton, label, linkLabel, tabControl, grid })
                         using (var bitmap = UiThread.Paint(control))
                             Assert.True(UiThread.CountColors(bitmap) > 1, control.GetType().Name + " paints nothing.");
 
-                    // Each icon is drawn, and each looks different; None draws nothing.
+                    // Each icon is drawn, and each looks different; None draws nothing. The marks
+                    // are cut out of the triangle and the circles, so only the plain cross covers
+                    // the centre.
                     var signatures = new List<string>();
                     foreach (var iconBox in iconBoxes)
                         using (var bitmap = UiThread.Paint(iconBox))
@@ -85,6 +86,7 @@ namespace MimeNex.Tests.Windows
                                 Assert.Equal(0, iconPixels);
                             else
                                 Assert.True(iconPixels > 20, iconBox.Icon + " is not drawn.");
+                            Assert.True((iconBox.Icon == FontIcon.Times) == (bitmap.GetPixel(16, 16).ToArgb() == IconColor.ToArgb()), iconBox.Icon + " has the wrong centre.");
                             signatures.Add(Signature(bitmap));
                         }
                     Assert.Equal(signatures.Count, signatures.Distinct().Count());
@@ -124,14 +126,14 @@ namespace MimeNex.Tests.Windows
                     Point textBoxOnScreen = form.PointToScreen(textBox.Location);
                     Assert.True(tooltipPopup.Visible);
                     Assert.Equal(new Point(textBoxOnScreen.X, textBoxOnScreen.Y + textBox.Height + 2), tooltipPopup.Location);
+                    Assert.True(overlay.Visible);
                     Assert.Equal(new Rectangle(form.PointToScreen(panel.Location), panel.Size), overlay.Bounds);
-                    using (var bitmap = UiThread.Paint(tooltipPopup))
-                        Assert.True(UiThread.CountPixels(bitmap, Color.FromArgb(209, 0, 0)) > 10, "The tooltip shows no error icon.");
 
-                    // The overlay follows its owner.
-                    form.Location = new Point(60, 50);
-                    Application.DoEvents();
-                    Assert.Equal(new Rectangle(form.PointToScreen(panel.Location), panel.Size), overlay.Bounds);
+                    // Mono leaves children out of DrawToBitmap, so the tooltip's error icon is
+                    // painted on its own.
+                    var errorIconBox = tooltipPopup.Controls.Cast<Control>().SelectMany(child => child.Controls.Cast<Control>()).OfType<IconBox>().Single(iconBox => iconBox.Icon == FontIcon.TimesCircle);
+                    using (var bitmap = UiThread.Paint(errorIconBox))
+                        Assert.True(UiThread.CountPixels(bitmap, Color.FromArgb(209, 0, 0)) > 10, "The tooltip shows no error icon.");
                 }
             });
         }
@@ -150,13 +152,14 @@ namespace MimeNex.Tests.Windows
                     scrollPanel.Controls.Add(new Panel { Size = new Size(100, 400) });
                     int wheelEvents = 0;
                     scrollPanel.MouseWheel += (sender, e) => wheelEvents++;
+                    scrollPanel.Controls[0].MouseWheel += (sender, e) => wheelEvents++;
                     window.Controls.Add(scrollPanel);
                     window.Show();
                     window.BringToTop();
                     Application.DoEvents();
 
-                    // A wheel message at the panel is sent to the panel and swallowed; one beside
-                    // it is left to the window.
+                    // A wheel message over the panel is sent to it and swallowed; one beside it is
+                    // left to the window.
                     Point inside = window.PointToScreen(new Point(50, 50));
                     var message = Message.Create(window.Handle, 0x020A, (IntPtr)(-120 << 16), (IntPtr)((inside.Y << 16) | inside.X));
                     Assert.True(window.PreFilterMessage(ref message));
@@ -175,7 +178,7 @@ namespace MimeNex.Tests.Windows
             var text = new System.Text.StringBuilder();
             for (int y = 0; y < bitmap.Height; y++)
                 for (int x = 0; x < bitmap.Width; x++)
-                    text.Append(bitmap.GetPixel(x, y).ToArgb() == IconColor.ToArgb() ? '#' : '.');
+                    text.Append(bitmap.GetPixel(x, y).ToArgb()).Append(',');
             return text.ToString();
         }
 

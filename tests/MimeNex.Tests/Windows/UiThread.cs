@@ -62,7 +62,7 @@ namespace MimeNex.Tests.Windows
             while (!Run(condition))
             {
                 if (DateTime.UtcNow > end)
-                    Assert.True(false, "Timed out waiting until " + what + ".");
+                    Assert.Fail("Timed out waiting until " + what + ".");
                 Thread.Sleep(20);
             }
         }
@@ -78,15 +78,19 @@ namespace MimeNex.Tests.Windows
         }
 
         /// <summary>
-        /// Counts the pixels of exactly the given colour.
+        /// Counts the pixels of the given colour, or of one whose red, green and blue differ from
+        /// it by at most the tolerance in sum, as the antialiased edges of small shapes do.
         /// </summary>
-        public static int CountPixels(Bitmap bitmap, Color color)
+        public static int CountPixels(Bitmap bitmap, Color color, int tolerance = 0)
         {
             int count = 0;
             for (int y = 0; y < bitmap.Height; y++)
                 for (int x = 0; x < bitmap.Width; x++)
-                    if (bitmap.GetPixel(x, y).ToArgb() == color.ToArgb())
+                {
+                    Color pixel = bitmap.GetPixel(x, y);
+                    if (Math.Abs(pixel.R - color.R) + Math.Abs(pixel.G - color.G) + Math.Abs(pixel.B - color.B) <= tolerance)
                         count++;
+                }
             return count;
         }
 
@@ -132,12 +136,12 @@ namespace MimeNex.Tests.Windows
     }
 
     /// <summary>
-    /// The Windows Forms tests run one after another, so that no two of them show windows at the
-    /// same time.
+    /// The Windows Forms tests run one after another and alone, so that no two of them drive
+    /// windows at the same time. The program's window tests use the same collection name.
     /// </summary>
     [CollectionDefinition(Name, DisableParallelization = true)]
     public class WindowsFormsCollection
     {
-        public const string Name = "Windows Forms";
+        public const string Name = "WinForms";
     }
 }

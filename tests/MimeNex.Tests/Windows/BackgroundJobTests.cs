@@ -1,0 +1,91 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using MimeNex.Windows.Forms;
+using Xunit;
+
+namespace MimeNex.Tests.Windows
+{
+    [Collection(WindowsFormsCollection.Name)]
+    public class BackgroundJobTests
+    {
+        [Fact]
+        public void AJobRunsBehindTheProgressOverlayAndReportsItsOutcomeOnTheUiThread()
+        {
+            Form form = null;
+            Panel panel = null;
+            BackgroundJob backgroundJob = null;
+            int uiThreadId = UiThread.Run(() => Thread.CurrentThread.ManagedThreadId);
+            try
+            {
+                UiThread.Run(() =>
+                {
+                    form = new Form { StartPosition = FormStartPosition.Manual, Location = new Point(0, 0), ClientSize = new Size(400, 300) };
+                    panel = new Panel { Location = new Point(10, 10), Size = new Size(300, 200) };
+                    form.Controls.Add(panel);
+                    form.Show();
+                    backgroundJob = new BackgroundJob();
+                });
+
+                foreach (var failure in new[] { null, new InvalidOperationException("Verbindung fehlgeschlagen") })
+                {
+                    using (var release = new ManualResetEvent(false))
+                    {
+                        int jobThreadId = 0;
+                        int callbackThreadId = 0;
+                        Exception reported = null;
+                        bool called = false;
+                        UiThread.Run(() => backgroundJob.Run(panel, () =>
+                        {
+                            jobThreadId = Thread.CurrentThread.ManagedThreadId;
+                            release.WaitOne(10000);
+                            if (failure != null)
+                                throw failure;
+                        }, exception =>
+                        {
+                            callbackThreadId = Thread.CurrentThread.ManagedThreadId;
+                            reported = exception;
+                            called = true;
+                        }));
+
+                        // While the job runs, the overlay covers the panel, which is disabled, and
+                        // the form cannot be closed.
+                        UiThread.Run(() =>
+                        {
+                            var progressOverlay = Application.OpenForms.OfType<ProgressOverlay>().Single();
+                            Assert.True(backgroundJob.IsRunning);
+                            Assert.True(progressOverlay.Visible);
+                            Assert.Equal(new Rectangle(form.PointToScreen(panel.Location), panel.Size), progressOverlay.Bounds);
+                            Assert.False(panel.Enabled);
+                            form.Close();
+                            Assert.True(form.Visible);
+                        });
+
+                        release.Set();
+                        UiThread.WaitUntil(() => called, "the callback is called");
+                        UiThread.Run(() =>
+                        {
+                            Assert.False(Application.OpenForms.OfType<ProgressOverlay>().Single().Visible);
+                            Assert.True(panel.Enabled);
+                        });
+                        Assert.NotEqual(uiThreadId, jobThreadId);
+                        Assert.Equal(uiThreadId, callbackThreadId);
+                        Assert.Same(failure, reported);
+                    }
+                }
+            }
+            finally
+            {
+                UiThread.Run(() =>
+                {
+                    if (backgroundJob != null)
+                        backgroundJob.Dispose();
+                    if (form != null)
+                        form.Dispose();
+                });
+            }
+        }
+    }
+}
