@@ -27,6 +27,15 @@ namespace MimeNex.Tests.Support
                 .Replace("DataSource=heilpraxisLIFE.mdb", "DataSource=" + Path.Combine(databaseDirectory, "heilpraxisLIFE.mdb"));
             File.WriteAllText(Path.Combine(App.Directory, "heilpraxisLIFE.ini"), ini);
 
+            var connectionString = new NpgsqlConnectionStringBuilder(ConfigurationManager.AppSettings["JetDatabase.ConnectionString"]);
+            var database = connectionString.Database;
+            connectionString.Database = "postgres";
+            using (var connection = new NpgsqlConnection(connectionString.ToString()))
+            {
+                connection.Open();
+                if (new NpgsqlCommand("SELECT 1 FROM pg_database WHERE datname = '" + database + "'", connection).ExecuteScalar() == null)
+                    new NpgsqlCommand("CREATE DATABASE " + database, connection).ExecuteNonQuery();
+            }
             Execute("DROP SCHEMA public CASCADE; CREATE SCHEMA public;"
                 + File.ReadAllText(Path.Combine(RepositoryDirectory, "stubs", "host", "schema.sql"))
                 + File.ReadAllText(Path.Combine(RepositoryDirectory, "stubs", "host", "seed.sql")));

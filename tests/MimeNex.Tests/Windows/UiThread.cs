@@ -36,10 +36,17 @@ namespace MimeNex.Tests.Windows
         {
             T result = default(T);
             Exception error = null;
-            GetMarshal().Invoke((MethodInvoker)(() =>
+            Control control = GetMarshal();
+            control.Invoke((MethodInvoker)(() =>
             {
                 try
                 {
+                    // Mono's WindowsFormsSynchronizationContext posts to the first thread that
+                    // used one, which need not be this one when other tests drive windows on
+                    // their own threads; work posted here, such as a BackgroundWorker's
+                    // completion, must come back to this thread.
+                    if (!(SynchronizationContext.Current is MarshalContext))
+                        SynchronizationContext.SetSynchronizationContext(new MarshalContext(control));
                     result = function();
                 }
                 catch (Exception exception)
@@ -132,6 +139,34 @@ namespace MimeNex.Tests.Windows
                 }
                 return marshal;
             }
+        }
+    }
+
+    /// <summary>
+    /// Posts and sends to the UI thread through its marshaling control.
+    /// </summary>
+    internal class MarshalContext : SynchronizationContext
+    {
+        private readonly Control control;
+
+        public MarshalContext(Control control)
+        {
+            this.control = control;
+        }
+
+        public override void Post(SendOrPostCallback callback, object state)
+        {
+            control.BeginInvoke(callback, state);
+        }
+
+        public override void Send(SendOrPostCallback callback, object state)
+        {
+            control.Invoke(callback, state);
+        }
+
+        public override SynchronizationContext CreateCopy()
+        {
+            return this;
         }
     }
 
