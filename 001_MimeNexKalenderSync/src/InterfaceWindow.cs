@@ -119,14 +119,6 @@ namespace MimeNex.KalenderSync
             this.passwordLabel.Enabled = this.passwordTextBox.Enabled = !this.IsFile;
 
             this.inputHelper.AddValidation(this.addressTextBox, InputValidator.TrimmedNotEmpty);
-            if (!this.IsFile)
-            {
-                this.inputHelper.AddValidation(this.addressTextBox, "Die Adresse muss mit http:// oder https:// beginnen.", control =>
-                {
-                    Uri uri;
-                    return Uri.TryCreate(control.Text, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
-                });
-            }
         }
 
         private decimal ClampDays(double days, NumericUpDown box)

@@ -65,8 +65,10 @@ namespace MimeNex.Windows.Forms
     private void keyTextBox_TextChanged(object sender, EventArgs e)
     {
       // The mask yields 5+5+4+5+5 = 24 characters, so a partial key clears the licence key instead
-      // of being stored.
-      string newKey = this.keyTextBox.Text.Length == 24 ? this.keyTextBox.Text : "";
+      // of being stored. The text comes from the mask's provider, since Mono's Text still holds the
+      // prompts and literals while it changes.
+      string text = this.keyTextBox.MaskedTextProvider.ToString(false, false);
+      string newKey = text.Length == 24 ? text : "";
       if (!(newKey != this.license.Key))
         return;
       this.license.Key = newKey;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace MimeNex.Windows.Forms
@@ -34,6 +35,17 @@ namespace MimeNex.Windows.Forms
             else
                 outlines.Remove(control);
 
+            // Mono ignores the transparency key, and the overlay would cover the whole form and
+            // take its input, so there the frames are drawn by the controls' parents instead.
+            if (DrawOnParents)
+            {
+                control.Parent.Paint -= Parent_Paint;
+                if (outlines.Keys.Any(x => x.Parent == control.Parent))
+                    control.Parent.Paint += Parent_Paint;
+                control.Parent.Invalidate();
+                return;
+            }
+
             // The overlay hides when the last outline goes and is shown, linked to the control's
             // form, when the first one is added.
             if (Visible)
@@ -46,6 +58,17 @@ namespace MimeNex.Windows.Forms
             else if (outlines.Count != 0)
             {
                 ShowLink(control.FindForm());
+            }
+        }
+
+        private static readonly bool DrawOnParents = Type.GetType("Mono.Runtime") != null;
+
+        private void Parent_Paint(object sender, PaintEventArgs e)
+        {
+            foreach (var entry in outlines.Where(x => x.Key.Parent == sender))
+            {
+                using (Pen pen = new Pen(entry.Value, 2))
+                    e.Graphics.DrawRectangle(pen, Rectangle.Inflate(entry.Key.Bounds, 2, 2));
             }
         }
 

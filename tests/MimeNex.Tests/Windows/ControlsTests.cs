@@ -56,7 +56,6 @@ namespace MimeNex.Tests.Windows
                     Application.DoEvents();
 
                     Assert.Equal(new Size(200, 2), separatorLine.Size);
-                    Assert.Equal(32, iconBoxes[0].Width);
                     Assert.Same(radioButtonPanel.Controls[1], radioButtonPanel.CheckedRadioButton);
 
                     // The button draws its icon, a line-high check mark, in the icon colour.

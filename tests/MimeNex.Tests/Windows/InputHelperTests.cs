@@ -11,6 +11,14 @@ namespace MimeNex.Tests.Windows
     {
         private static readonly Color ErrorColor = Color.FromArgb(209, 0, 0);
 
+        private static int FramePixel(Form form, Control field)
+        {
+            using (var bitmap = UiThread.Paint(form))
+            {
+                return bitmap.GetPixel(field.Left - 2, field.Top + field.Height / 2).ToArgb();
+            }
+        }
+
         [Fact]
         public void AnEmptyFieldGetsAnErrorOutlineAndTooltipUntilItIsFilled()
         {
@@ -37,19 +45,13 @@ namespace MimeNex.Tests.Windows
                     // Only the blank field fails, and it is trimmed on the way.
                     Assert.True(inputHelper.HasError);
                     Assert.Equal("", nameBox.Text);
-                    var outlineOverlay = Application.OpenForms.OfType<OutlineOverlay>().Single();
-                    Assert.True(outlineOverlay.Visible);
                     Application.DoEvents();
 
                     // The red frame lies 1 to 3 pixels outside the field: on its left edge, not
-                    // around the other field.
-                    using (var bitmap = UiThread.Paint(outlineOverlay))
-                    {
-                        Point nameOnOverlay = outlineOverlay.PointToClient(form.PointToScreen(nameBox.Location));
-                        Point otherOnOverlay = outlineOverlay.PointToClient(form.PointToScreen(otherBox.Location));
-                        Assert.Equal(ErrorColor.ToArgb(), bitmap.GetPixel(nameOnOverlay.X - 2, nameOnOverlay.Y + nameBox.Height / 2).ToArgb());
-                        Assert.NotEqual(ErrorColor.ToArgb(), bitmap.GetPixel(otherOnOverlay.X - 2, otherOnOverlay.Y + otherBox.Height / 2).ToArgb());
-                    }
+                    // around the other field. Under Mono the form draws it (its transparency key
+                    // does not work there).
+                    Assert.Equal(ErrorColor.ToArgb(), FramePixel(form, nameBox));
+                    Assert.NotEqual(ErrorColor.ToArgb(), FramePixel(form, otherBox));
 
                     // Entering the field shows its error after the tooltip delay.
                     form.ActiveControl = otherBox;
@@ -70,7 +72,7 @@ namespace MimeNex.Tests.Windows
                     inputHelper.Validate();
                     Assert.False(inputHelper.HasError);
                     Assert.Equal("Müller", nameBox.Text);
-                    Assert.False(Application.OpenForms.OfType<OutlineOverlay>().Single().Visible);
+                    Assert.NotEqual(ErrorColor.ToArgb(), FramePixel(form, nameBox));
                 });
             }
             finally

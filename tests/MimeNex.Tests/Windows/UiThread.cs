@@ -8,8 +8,10 @@ using Xunit;
 namespace MimeNex.Tests.Windows
 {
     /// <summary>
-    /// Windows Forms under Mono wants a single UI thread: every test that creates controls runs its
-    /// UI work through this one STA thread with a message loop, and waits on its own thread for
+    /// Windows Forms under Mono wants a single UI thread: its WindowsFormsSynchronizationContext
+    /// posts to the thread that created the process's first control, so a BackgroundWorker started
+    /// on any other thread completes on that one. Every test that creates controls therefore runs
+    /// its UI work through this one STA thread with a message loop, and waits on its own thread for
     /// what happens there asynchronously.
     /// </summary>
     public static class UiThread
@@ -41,10 +43,9 @@ namespace MimeNex.Tests.Windows
             {
                 try
                 {
-                    // Mono's WindowsFormsSynchronizationContext posts to the first thread that
-                    // used one, which need not be this one when other tests drive windows on
-                    // their own threads; work posted here, such as a BackgroundWorker's
-                    // completion, must come back to this thread.
+                    // Should a test elsewhere have created the first control on its own thread,
+                    // work posted here, such as a BackgroundWorker's completion, still comes back
+                    // to this thread.
                     if (!(SynchronizationContext.Current is MarshalContext))
                         SynchronizationContext.SetSynchronizationContext(new MarshalContext(control));
                     result = function();
@@ -172,7 +173,7 @@ namespace MimeNex.Tests.Windows
 
     /// <summary>
     /// The Windows Forms tests run one after another and alone, so that no two of them drive
-    /// windows at the same time. The program's window tests use the same collection name.
+    /// windows at the same time. Every test in it does its UI work through <see cref="UiThread"/>.
     /// </summary>
     [CollectionDefinition(Name, DisableParallelization = true)]
     public class WindowsFormsCollection

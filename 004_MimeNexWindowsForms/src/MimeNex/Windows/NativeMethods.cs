@@ -79,8 +79,8 @@ namespace MimeNex.Windows
         {
             try
             {
-                // A harmless user32 call. Mono reports the missing library either way, depending
-                // on what it finds under that name.
+                // A harmless user32 call. Where user32 is missing, Mono throws either exception
+                // below; on these machines it is EntryPointNotFoundException.
                 GetDesktopWindow();
                 return true;
             }

@@ -17,6 +17,11 @@ namespace MimeNex.Tests.KalenderSync.Windows
         [Fact]
         public void OkStoresOnlyCheckedAndReachableSettings()
         {
+            MimeNex.Tests.Windows.UiThread.Run(OkStoresOnlyCheckedAndReachableSettingsOnUiThread);
+        }
+
+        private void OkStoresOnlyCheckedAndReachableSettingsOnUiThread()
+        {
             var config = new Config();
             int messageBoxes = 0;
 

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using MimeNex.KalenderSync;
+using MimeNex.Scheduling.ICalendar;
+using MimeNex.Tests.Support;
+using MimeNex.Tests.Windows;
+using Xunit;
+
+namespace MimeNex.Tests.KalenderSync.Windows
+{
+    /// <summary>
+    /// Drives the past-sync window directly, as the main window opens it behind the licence check
+    /// (the tests run with the trial licence, under Xvfb).
+    /// </summary>
+    [Collection(WindowsFormsCollection.Name)]
+    public class PastSyncWindowTests : IDisposable
+    {
+        private readonly string databaseDirectory = Host.Prepare();
+        private readonly InterfaceConfig anna;
+        private readonly InterfaceConfig jonas;
+        private PastSyncWindow window;
+
+        public PastSyncWindowTests()
+        {
+            anna = IcsSyncTests.Link(1, InterfaceType.Ics, Path.Combine(databaseDirectory, "anna.ics"));
+            jonas = IcsSyncTests.Link(2, InterfaceType.Ics, Path.Combine(databaseDirectory, "jonas.ics"));
+            Config.Instance.InterfaceConfigs = new List<InterfaceConfig> { jonas, anna };
+        }
+
+        public void Dispose()
+        {
+            if (window != null)
+                WindowDriver.Close(window);
+        }
+
+        [Fact]
+        public void SyncsOnlyTheChosenLinkAndKeepsItsSyncState()
+        {
+            IcsSyncTests.AddAppointment(2, -3, "10:00", "11:00", "Akupunktur", 1);
+            IcsSyncTests.AddAppointment(2, -20, "10:00", "11:00", "Massage", 2);
+            IcsSyncTests.AddAppointment(1, -3, "12:00", "13:00", "Folgetermin", 3);
+            Open();
+
+            Assert.Equal(new[] { "Berger, Anna (iCalendar-Datei (*.ics))", "Keller, Jonas (iCalendar-Datei (*.ics))" },
+                UiThread.Run(() => Get<ComboBox>("interfaceComboBox").Items.Cast<object>().Select(Get<ComboBox>("interfaceComboBox").GetItemText).ToArray()));
+            // The last 30 days up to yesterday are offered.
+            Assert.Equal(DateTime.Today.AddDays(-30), UiThread.Run(() => Get<DateTimePicker>("fromDatePicker").Value.Date));
+            Assert.Equal(DateTime.Today.AddDays(-1), UiThread.Run(() => Get<DateTimePicker>("toDatePicker").Value.Date));
+
+            UiThread.Run(() => Get<ComboBox>("interfaceComboBox").SelectedValue = jonas);
+            WindowDriver.Click(Get<Button>("syncButton"));
+            var box = WindowDriver.Answer("OK", 60000);
+
+            Assert.Equal("Die Synchronisierung wurde erfolgreich abgeschlossen.", box.Text);
+            // Only the chosen link is synced. The trial cuts every period to the last 7 days, so
+            // the appointment 20 days ago stays out.
+            Assert.Equal(new[] { "Huber, Maria" }, Summaries(jonas.Address));
+            Assert.False(File.Exists(anna.Address));
+            // A past sync leaves the state of the regular sync alone.
+            Assert.False(File.Exists(Path.Combine(databaseDirectory, "KalenderSync2-" + jonas.Id + ".dat")));
+        }
+
+        [Fact]
+        public void RefusesAPeriodThatEndsBeforeItStartsAndReportsAFailedSync()
+        {
+            Open();
+            UiThread.Run(() =>
+            {
+                Get<ComboBox>("interfaceComboBox").SelectedValue = anna;
+                Get<DateTimePicker>("fromDatePicker").Value = DateTime.Today.AddDays(-1);
+                Get<DateTimePicker>("toDatePicker").Value = DateTime.Today.AddDays(-5);
+            });
+            WindowDriver.Click(Get<Button>("syncButton"));
+            var box = WindowDriver.Answer("OK");
+
+            Assert.Equal("Das Datum \"Von\" darf nicht nach dem Datum \"Bis\" liegen.", box.Text);
+            Assert.Equal("Error", box.Kind);
+            Assert.False(File.Exists(anna.Address));
+
+            // A link whose folder does not exist fails.
+            anna.Address = Path.Combine(databaseDirectory, "missing", "anna.ics");
+            UiThread.Run(() => Get<DateTimePicker>("fromDatePicker").Value = DateTime.Today.AddDays(-5));
+            WindowDriver.Click(Get<Button>("syncButton"));
+            box = WindowDriver.Answer("OK", 60000);
+
+            Assert.Equal("Die Synchronisierung der Kalenderanbindung ist fehlgeschlagen.", box.Text);
+            Assert.Equal("Error", box.Kind);
+        }
+
+        private void Open()
+        {
+            window = UiThread.Run(() =>
+            {
+                var form = new PastSyncWindow(Config.Instance);
+                form.Show();
+                return form;
+            });
+        }
+
+        private T Get<T>(string name) where T : Control
+        {
+            return WindowDriver.Find<T>(window, name);
+        }
+
+        private static string[] Summaries(string path)
+        {
+            using (var reader = new ICalendarReader(File.OpenRead(path)))
+            {
+                return reader.Read().GetEvents().Select(x => x.Summary).OrderBy(x => x).ToArray();
+            }
+        }
+    }
+}
