@@ -144,7 +144,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
             Assert.Single(Items("interfacesListBox"));
             Assert.True(File.Exists(statePath));
 
-            // Yes removes it, its sync state and the selection.
+            // Yes removes it and its sync state.
             WindowDriver.Click(Get<Button>("deleteButton"));
             WindowDriver.Answer("Yes");
             UiThread.WaitUntil(() => Items("interfacesListBox").Length == 0, "the link is no longer listed");
@@ -441,9 +441,12 @@ namespace MimeNex.Tests.KalenderSync.Windows
             return form;
         }
 
+        /// <summary>
+        /// Waits until the form is closed and disposed, that is, until its closing code has run.
+        /// </summary>
         public static void WaitUntilClosed(Form form, int timeoutMilliseconds = 10000)
         {
-            UiThread.WaitUntil(() => form.IsDisposed || !form.Visible, form.GetType().Name + " is closed", timeoutMilliseconds);
+            UiThread.WaitUntil(() => form.IsDisposed, form.GetType().Name + " is closed", timeoutMilliseconds);
         }
 
         /// <summary>
@@ -493,6 +496,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
                 });
                 Thread.Sleep(20);
             }
+            Assert.True(UiThread.Run(() => window.IsDisposed), "The window did not close.");
         }
 
         private static Form WaitForMessageBox(int timeoutMilliseconds)

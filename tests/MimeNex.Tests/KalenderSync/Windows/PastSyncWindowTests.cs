@@ -21,13 +21,16 @@ namespace MimeNex.Tests.KalenderSync.Windows
         private readonly string databaseDirectory = Host.Prepare();
         private readonly InterfaceConfig anna;
         private readonly InterfaceConfig jonas;
+        private readonly InterfaceConfig sophie;
         private PastSyncWindow window;
 
         public PastSyncWindowTests()
         {
             anna = IcsSyncTests.Link(1, InterfaceType.Ics, Path.Combine(databaseDirectory, "anna.ics"));
             jonas = IcsSyncTests.Link(2, InterfaceType.Ics, Path.Combine(databaseDirectory, "jonas.ics"));
-            Config.Instance.InterfaceConfigs = new List<InterfaceConfig> { jonas, anna };
+            // A file in a folder that does not exist: its sync fails.
+            sophie = IcsSyncTests.Link(3, InterfaceType.Ics, Path.Combine(databaseDirectory, "missing", "sophie.ics"));
+            Config.Instance.InterfaceConfigs = new List<InterfaceConfig> { sophie, jonas, anna };
         }
 
         public void Dispose()
@@ -37,15 +40,19 @@ namespace MimeNex.Tests.KalenderSync.Windows
         }
 
         [Fact]
-        public void SyncsOnlyTheChosenLinkAndKeepsItsSyncState()
+        public void SyncsOnlyTheChosenLinkWithinTheTrialLimitAndKeepsItsSyncState()
         {
             IcsSyncTests.AddAppointment(2, -3, "10:00", "11:00", "Akupunktur", 1);
             IcsSyncTests.AddAppointment(2, -20, "10:00", "11:00", "Massage", 2);
             IcsSyncTests.AddAppointment(1, -3, "12:00", "13:00", "Folgetermin", 3);
             Open();
 
-            Assert.Equal(new[] { "Berger, Anna (iCalendar-Datei (*.ics))", "Keller, Jonas (iCalendar-Datei (*.ics))" },
-                UiThread.Run(() => Get<ComboBox>("interfaceComboBox").Items.Cast<object>().Select(Get<ComboBox>("interfaceComboBox").GetItemText).ToArray()));
+            Assert.Equal(new[] { "Berger, Anna (iCalendar-Datei (*.ics))", "Keller, Jonas (iCalendar-Datei (*.ics))", "Wolf, Sophie (iCalendar-Datei (*.ics))" },
+                UiThread.Run(() =>
+                {
+                    var links = Get<ComboBox>("interfaceComboBox");
+                    return links.Items.Cast<object>().Select(links.GetItemText).ToArray();
+                }));
             // The last 30 days up to yesterday are offered.
             Assert.Equal(DateTime.Today.AddDays(-30), UiThread.Run(() => Get<DateTimePicker>("fromDatePicker").Value.Date));
             Assert.Equal(DateTime.Today.AddDays(-1), UiThread.Run(() => Get<DateTimePicker>("toDatePicker").Value.Date));
@@ -80,9 +87,12 @@ namespace MimeNex.Tests.KalenderSync.Windows
             Assert.Equal("Error", box.Kind);
             Assert.False(File.Exists(anna.Address));
 
-            // A link whose folder does not exist fails.
-            anna.Address = Path.Combine(databaseDirectory, "missing", "anna.ics");
-            UiThread.Run(() => Get<DateTimePicker>("fromDatePicker").Value = DateTime.Today.AddDays(-5));
+            // A link that cannot be synced is reported.
+            UiThread.Run(() =>
+            {
+                Get<ComboBox>("interfaceComboBox").SelectedValue = sophie;
+                Get<DateTimePicker>("fromDatePicker").Value = DateTime.Today.AddDays(-5);
+            });
             WindowDriver.Click(Get<Button>("syncButton"));
             box = WindowDriver.Answer("OK", 60000);
 
