@@ -83,15 +83,15 @@ namespace MimeNex.Tests.KalenderSync
             var jonasEvent = Events(jonas).Single();
             Put(jonas + jonasEvent.Uid + ".ics", jonasEvent.Uid, "DTSTART:" + today + "T100000\nDTEND:" + today + "T110000\nSUMMARY:Wagner\\, Peter\nLAST-MODIFIED:20260101T000000Z");
             // Edited and deleted in the book.
-            Host.Execute("UPDATE behandlungstermin SET kurzbeschreibung = 'Nachsorge' WHERE id = " + sophieTreatment);
+            Host.Execute("UPDATE behandlungstermin SET kurzbeschreibung = 'Nachsorge' WHERE id = @p0", sophieTreatment);
 
             SynchronizeExpectingTheBrokenLink();
 
             Assert.Equal("Kontrolle", Host.Execute("SELECT kurzbeschreibung FROM behandlungstermin WHERE therapeut = 1 AND uhrzeit = '14:00' AND patient = 2"));
-            Assert.Equal("10:00", Host.Execute("SELECT uhrzeit FROM behandlungstermin WHERE id = " + jonasTreatment));
+            Assert.Equal("10:00", Host.Execute("SELECT uhrzeit FROM behandlungstermin WHERE id = @p0", jonasTreatment));
             Assert.Contains("Bezeichnung: Nachsorge", Events(sophie).Single().Description);
 
-            Host.Execute("DELETE FROM behandlungstermin WHERE id = " + annaTreatment);
+            Host.Execute("DELETE FROM behandlungstermin WHERE id = @p0", annaTreatment);
             using (var client = new WebClient())
             {
                 client.UploadString(jonas + Events(jonas).Single().Uid + ".ics", "DELETE", "");
@@ -100,7 +100,7 @@ namespace MimeNex.Tests.KalenderSync
             SynchronizeExpectingTheBrokenLink();
 
             Assert.Equal(new[] { "Wagner, Peter" }, Events(anna).Select(x => x.Summary).ToArray());
-            Assert.Equal(0L, Host.Execute("SELECT count(*) FROM behandlungstermin WHERE id = " + jonasTreatment));
+            Assert.Equal(0L, Host.Execute("SELECT count(*) FROM behandlungstermin WHERE id = @p0", jonasTreatment));
         }
 
         [Fact]
@@ -117,7 +117,7 @@ namespace MimeNex.Tests.KalenderSync
             // From the window's start on: a week ago, today and in a week.
             Assert.Equal(3L, Host.Execute("SELECT count(*) FROM behandlungstermin WHERE therapeut = 3 AND patient = 3 AND kurzbeschreibung = 'Gruppe' AND uhrzeit = '07:00'"));
 
-            Host.Execute(string.Format("DELETE FROM behandlungstermin WHERE therapeut = 3 AND datum = '{0:yyyy-MM-dd}'", DateTime.Today));
+            Host.Execute("DELETE FROM behandlungstermin WHERE therapeut = 3 AND datum = @p0", DateTime.Today);
             AppLauncher.Synchronize(google);
 
             var weekly = Events(sophie).Single(x => x.RecurrenceId == null);

@@ -30,10 +30,10 @@ namespace MimeNex.Tests.KalenderSync
 
         internal static int AddAppointment(int therapistId, int dayOffset, string from, string to, string summary, int patientId)
         {
-            return (int)Host.Execute(string.Format(
+            return (int)Host.Execute(
                 "INSERT INTO behandlungstermin (datum, uhrzeit, uhrzeit2, kurzbeschreibung, patient, art, abgerechnet, therapeut) " +
-                "VALUES ('{0:yyyy-MM-dd}', '{1}', '{2}', '{3}', {4}, '{5}', 'Nein', {6}) RETURNING id",
-                DateTime.Today.AddDays(dayOffset), from, to, summary, patientId, patientId != 0 ? "B" : "T", therapistId));
+                "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, 'Nein', @p6) RETURNING id",
+                DateTime.Today.AddDays(dayOffset), from, to, summary, patientId, patientId != 0 ? "B" : "T", therapistId);
         }
 
         private static List<ICalendarEvent> ReadEvents(string path)
@@ -96,22 +96,22 @@ namespace MimeNex.Tests.KalenderSync
                 e.End = new DateTimePeriod(DateTime.Today.AddHours(11), true);
                 e.LastModified = DateTime.Now.AddMinutes(1);
             });
-            Host.Execute("UPDATE behandlungstermin SET kurzbeschreibung = 'Teamsitzung' WHERE id = " + meeting);
+            Host.Execute("UPDATE behandlungstermin SET kurzbeschreibung = 'Teamsitzung' WHERE id = @p0", meeting);
 
             AppLauncher.Run(new[] { "synchronize" });
 
             Assert.Equal("Massage", Host.Execute("SELECT kurzbeschreibung FROM behandlungstermin WHERE therapeut = 1 AND patient = 2 AND uhrzeit = '15:00'"));
-            Assert.Equal("10:00-11:00", Host.Execute("SELECT uhrzeit || '-' || uhrzeit2 FROM behandlungstermin WHERE id = " + treatment));
+            Assert.Equal("10:00-11:00", Host.Execute("SELECT uhrzeit || '-' || uhrzeit2 FROM behandlungstermin WHERE id = @p0", treatment));
             Assert.Contains(ReadEvents(path), x => x.Summary == "Teamsitzung");
 
             // Deletions on both sides: the book drops the meeting, the file drops the treatment.
-            Host.Execute("DELETE FROM behandlungstermin WHERE id = " + meeting);
+            Host.Execute("DELETE FROM behandlungstermin WHERE id = @p0", meeting);
             ChangeFile(path, calendar => calendar.RemoveEvent(calendar.GetEvents().Single(x => x.Summary == "Huber, Maria")));
 
             AppLauncher.Run(new[] { "synchronize" });
 
             Assert.Equal(new[] { "Wagner, Peter" }, ReadEvents(path).Select(x => x.Summary).ToArray());
-            Assert.Equal(0L, Host.Execute("SELECT count(*) FROM behandlungstermin WHERE id = " + treatment));
+            Assert.Equal(0L, Host.Execute("SELECT count(*) FROM behandlungstermin WHERE id = @p0", treatment));
         }
 
         [Fact]
@@ -140,12 +140,12 @@ namespace MimeNex.Tests.KalenderSync
             var link = Link(1, InterfaceType.Ics, path);
             var billed = AddAppointment(1, 0, "08:00", "09:00", "Akupunktur", 1);
             AppLauncher.Synchronize(link);
-            Host.Execute("UPDATE behandlungstermin SET abgerechnet = 'Ja' WHERE id = " + billed);
+            Host.Execute("UPDATE behandlungstermin SET abgerechnet = 'Ja' WHERE id = @p0", billed);
             ChangeFile(path, calendar => calendar.RemoveEvents());
 
             AppLauncher.Synchronize(link);
 
-            Assert.Equal(1L, Host.Execute("SELECT count(*) FROM behandlungstermin WHERE sync IS NULL AND id = " + billed));
+            Assert.Equal(1L, Host.Execute("SELECT count(*) FROM behandlungstermin WHERE sync IS NULL AND id = @p0", billed));
         }
     }
 }

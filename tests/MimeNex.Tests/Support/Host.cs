@@ -33,7 +33,10 @@ namespace MimeNex.Tests.Support
             using (var connection = new NpgsqlConnection(connectionString.ToString()))
             {
                 connection.Open();
-                if (new NpgsqlCommand("SELECT 1 FROM pg_database WHERE datname = '" + database + "'", connection).ExecuteScalar() == null)
+                var exists = new NpgsqlCommand("SELECT 1 FROM pg_database WHERE datname = @name", connection);
+                exists.Parameters.AddWithValue("name", database);
+                // A database name cannot be a parameter; it comes from the tests' own settings.
+                if (exists.ExecuteScalar() == null)
                     new NpgsqlCommand("CREATE DATABASE " + database, connection).ExecuteNonQuery();
             }
             Execute("DROP SCHEMA public CASCADE; CREATE SCHEMA public;"
@@ -43,15 +46,18 @@ namespace MimeNex.Tests.Support
         }
 
         /// <summary>
-        /// Runs SQL on the stand-in database and returns the first value of the first row.
+        /// Runs SQL on the stand-in database, with the values as parameters @p0, @p1 and so on, and
+        /// returns the first value of the first row.
         /// </summary>
-        public static object Execute(string sql)
+        public static object Execute(string sql, params object[] values)
         {
             using (var connection = new NpgsqlConnection(ConfigurationManager.AppSettings["JetDatabase.ConnectionString"]))
             {
                 connection.Open();
                 using (var command = new NpgsqlCommand(sql, connection))
                 {
+                    for (var i = 0; i < values.Length; i++)
+                        command.Parameters.AddWithValue("p" + i, values[i]);
                     return command.ExecuteScalar();
                 }
             }

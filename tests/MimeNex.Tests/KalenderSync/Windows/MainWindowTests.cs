@@ -365,7 +365,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
 
         private static long AppointmentCount(int therapistId)
         {
-            return (long)Host.Execute("SELECT count(*) FROM behandlungstermin WHERE therapeut = " + therapistId);
+            return (long)Host.Execute("SELECT count(*) FROM behandlungstermin WHERE therapeut = @p0", therapistId);
         }
 
         private static string[] Summaries(string path)
