@@ -13,7 +13,7 @@ class ThirdParty: MimeNex.ThirdParty
 	public override List<string> GetInfos()
 	{
 		return new List<string> {
-			"Npgsql (PostgreSQL-Datenbankclient der Testumgebung)\r\nhttps://www.npgsql.org\r\nLizenz: PostgreSQL License",
+			"TaskScheduler (Microsoft.Win32.TaskScheduler)\r\nhttps://github.com/dahall/TaskScheduler\r\nLizenz: MIT License",
 		};
 	}
 }

@@ -111,7 +111,7 @@ namespace MimeNex.ComponentModel
     /// <param name="direction"></param>
     protected override void ApplySortCore(PropertyDescriptor prop, ListSortDirection direction)
     {
-      this.sortComparer = new PropertyComparer<T>(prop, direction == ListSortDirection.Ascending);
+      this.sortComparer = new PropertyComparer<T>(prop, direction == ListSortDirection.Descending);
       this.sortDirection = direction;
       // Sorting a copy keeps the comparer from seeing a list that is changing under it.
       List<T> itemList = new List<T>(this);

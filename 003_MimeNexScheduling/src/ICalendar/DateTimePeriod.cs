@@ -112,8 +112,7 @@ namespace MimeNex.Scheduling.ICalendar
         /// only one is <c>null</c>.
         /// </returns>
         /// <remarks>
-        /// The starts are compared as they stand, without regard to their <see cref="DateTimeKind"/>,
-        /// so a start stored as ticks and read back as UTC still equals the local start it came from.
+        /// The starts are compared as they stand, without regard to their <see cref="DateTimeKind"/>.
         /// </remarks>
         public static bool StartEquals(DateTimePeriod a, DateTimePeriod b)
         {

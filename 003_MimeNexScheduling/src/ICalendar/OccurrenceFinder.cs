@@ -51,8 +51,8 @@ namespace MimeNex.Scheduling.ICalendar
         /// </summary>
         LinkedList<DateTime> queue;
         /// <summary>
-        /// Counts occurrences handed out, including the reference occurrence, so that it can be
-        /// checked against the rule's Count.
+        /// Counts the rule's occurrences handed out, including the reference occurrence, so that it
+        /// can be checked against the rule's Count. Included periods are not counted.
         /// </summary>
         int counter;
         DateTime nextIntervalStart;
@@ -167,11 +167,14 @@ namespace MimeNex.Scheduling.ICalendar
                     var d2 = includedPeriods.FirstOrDefault(x => x.Start > previousDateTime && x.Start <= nextDateTime);
                     if (d2 != null)
                     {
-                        // The recurring datetime is put back for the next call, unless the
-                        // included period falls on the same instant, in which case both are the
-                        // same occurrence.
+                        // The recurring datetime is put back for the next call, and is not
+                        // counted yet, unless the included period falls on the same instant, in
+                        // which case both are the same occurrence.
                         if (d2.Start != nextDateTime)
+                        {
                             queue.AddLast(nextDateTime);
+                            counter--;
+                        }
                         // An included period with zero duration is a bare start time and takes on
                         // the event's duration.
                         nextPeriod = d2.Duration == TimeSpan.Zero ? new DateTimePeriod(d2.Start, duration) : d2;
@@ -595,7 +598,7 @@ namespace MimeNex.Scheduling.ICalendar
             }
             else
             {
-                var daysInMonth = DateTime.DaysInMonth(referenceDateTime.Year, referenceDateTime.Month);
+                var daysInMonth = DateTime.DaysInMonth(startOfYear.Year, referenceDateTime.Month);
                 var day = Math.Min(referenceDateTime.Day, daysInMonth);
                 // The Kind of the interval start is kept so comparisons with other datetimes stay
                 // consistent.

@@ -61,6 +61,7 @@ namespace MimeNex.Scheduling.ICalendar
                         value = CarriageReturn;
                         queue.Enqueue(LineFeed);
                     }
+                    state = State.ExpectCarriageReturn;
                     break;
                 }
 

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
+using System.Linq;
+using MimeNex.ComponentModel;
 using MimeNex.Configuration;
 using Xunit;
 
@@ -58,6 +61,21 @@ namespace MimeNex.Tests.Core
             Assert.Equal(TimeSpan.FromMinutes(90), loaded.Items[1].Span);
             Assert.False(loaded.Items[1].Enabled);
             Directory.Delete(TestContext.TestDirectory, true);
+        }
+
+        [Fact]
+        public void SortableListSortsInTheAskedDirection()
+        {
+            var list = new SortableBindingList<Item>();
+            foreach (var minutes in new[] { 30, 50, 20, 40 })
+                list.Add(new Item { Span = TimeSpan.FromMinutes(minutes) });
+            IBindingList bindingList = list;
+            var span = TypeDescriptor.GetProperties(typeof(Item))["Span"];
+
+            bindingList.ApplySort(span, ListSortDirection.Ascending);
+            Assert.Equal(new[] { 20.0, 30, 40, 50 }, list.Select(x => x.Span.TotalMinutes));
+            bindingList.ApplySort(span, ListSortDirection.Descending);
+            Assert.Equal(new[] { 50.0, 40, 30, 20 }, list.Select(x => x.Span.TotalMinutes));
         }
     }
 }

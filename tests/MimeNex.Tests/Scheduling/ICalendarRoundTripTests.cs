@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using MimeNex.Scheduling.ICalendar;
 using Xunit;
 
@@ -71,6 +72,10 @@ namespace MimeNex.Tests.Scheduling
             using (var reader = new ICalendarReader(Text))
             {
                 calendar = reader.Read();
+                // A loop reading until null ends after the last calendar.
+                var next = Task.Run(() => reader.Read());
+                Assert.True(next.Wait(TimeSpan.FromSeconds(5)));
+                Assert.Null(next.Result);
             }
 
             var events = calendar.GetEvents().ToList();
