@@ -12,19 +12,11 @@ using Xunit;
 namespace MimeNex.Tests.KalenderSync
 {
     [Collection("Host")]
-    public class CalDavSyncTests : IDisposable
+    public class CalDavSyncTests
     {
-        private readonly RadicaleServer server;
-
         public CalDavSyncTests()
         {
             Host.Prepare();
-            server = new RadicaleServer();
-        }
-
-        public void Dispose()
-        {
-            server.Dispose();
         }
 
         private static void Put(string url, string uid, string lines)
@@ -41,7 +33,7 @@ namespace MimeNex.Tests.KalenderSync
         private static List<ICalendarEvent> Events(string calendarUrl)
         {
             var client = new CalDavClient(calendarUrl);
-            client.SetBasicAuth(RadicaleServer.UserName, "pw");
+            client.SetBasicAuth(Host.CalDavUser, "pw");
             return client.GetCalendars(client.GetCalendarPathes()).Values.SelectMany(x => x.GetEvents()).ToList();
         }
 
@@ -55,18 +47,18 @@ namespace MimeNex.Tests.KalenderSync
         public void CalDavTerminlandAndGoogleLinksSyncBothWays()
         {
             var today = DateTime.Today.ToString("yyyyMMdd");
-            var anna = server.CreateCalendar("anna");
-            var jonas = server.CreateCalendar("jonas");
-            var sophie = server.CreateCalendar("sophie");
+            var anna = Host.CreateCalendar("anna");
+            var jonas = Host.CreateCalendar("jonas");
+            var sophie = Host.CreateCalendar("sophie");
             var calDav = IcsSyncTests.Link(1, InterfaceType.CalDav, anna);
-            calDav.Username = RadicaleServer.UserName;
+            calDav.Username = Host.CalDavUser;
             calDav.SetPassword("pw");
             var terminland = IcsSyncTests.Link(2, InterfaceType.TerminlandCalDav, jonas);
-            terminland.Username = RadicaleServer.UserName;
+            terminland.Username = Host.CalDavUser;
             terminland.SetPassword("pw");
             var google = IcsSyncTests.Link(3, InterfaceType.GoogleCalDav, sophie);
             google.SetPassword("oauth-token");
-            var broken = IcsSyncTests.Link(0, InterfaceType.CalDav, server.BaseUrl + "user/missing/");
+            var broken = IcsSyncTests.Link(0, InterfaceType.CalDav, Host.CalDavPrincipal + "missing/");
             Config.Instance.InterfaceConfigs = new List<InterfaceConfig> { calDav, terminland, google, broken };
             var annaTreatment = IcsSyncTests.AddAppointment(1, 0, "08:00", "09:00", "Akupunktur", 1);
             var jonasTreatment = IcsSyncTests.AddAppointment(2, 0, "09:00", "10:00", "Massage", 2);
@@ -107,7 +99,7 @@ namespace MimeNex.Tests.KalenderSync
         public void RecurringServerEventBecomesOneAppointmentPerOccurrenceAndALocalDeletionExcludesIt()
         {
             var start = DateTime.Today.AddDays(-14).ToString("yyyyMMdd");
-            var sophie = server.CreateCalendar("sophie");
+            var sophie = Host.CreateCalendar("sophie");
             var google = IcsSyncTests.Link(3, InterfaceType.GoogleCalDav, sophie);
             google.SetPassword("oauth-token");
             Put(sophie + "weekly.ics", "weekly", "DTSTART:" + start + "T070000\nDTEND:" + start + "T080000\nRRULE:FREQ=WEEKLY;COUNT=4\nSUMMARY:Fischer\\, Lena\nDESCRIPTION:Bezeichnung: Gruppe");

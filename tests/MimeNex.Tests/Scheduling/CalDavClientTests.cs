@@ -7,20 +7,13 @@ using Xunit;
 
 namespace MimeNex.Tests.Scheduling
 {
-    public class CalDavClientTests : IClassFixture<RadicaleServer>
+    public class CalDavClientTests
     {
-        private readonly RadicaleServer server;
-
-        public CalDavClientTests(RadicaleServer server)
-        {
-            this.server = server;
-        }
-
         [Fact]
         public void AddFindGetUpdateAndRemoveAnEvent()
         {
-            var client = new CalDavClient(server.CreateCalendar("client-" + Guid.NewGuid().ToString("N")));
-            client.SetBasicAuth(RadicaleServer.UserName, "pw");
+            var client = new CalDavClient(Host.CreateCalendar("client"));
+            client.SetBasicAuth(Host.CalDavUser, "pw");
             var start = new DateTime(2030, 3, 4, 9, 0, 0, DateTimeKind.Utc);
             var calendarEvent = new ICalendarEvent
             {

@@ -11,8 +11,7 @@ namespace MimeNex.Tests.Scheduling
     {
         [Theory]
         [InlineData("P2W", 20160)]
-        [InlineData("-PT15M", -15)]
-        [InlineData("P1DT2H", 1560)]
+        [InlineData("-P1DT2H", -1560)]
         [InlineData("PT1H0M30S", 60.5)]
         public void DurationRoundTrips(string text, double minutes)
         {

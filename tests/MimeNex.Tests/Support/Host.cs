@@ -1,6 +1,8 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Net;
+using System.Text;
 using Npgsql;
 using Xunit;
 
@@ -15,6 +17,13 @@ namespace MimeNex.Tests.Support
     public static class Host
     {
         public static readonly string RepositoryDirectory = FindRepository();
+
+        public const string CalDavUser = "user";
+
+        /// <summary>
+        /// The collection of <see cref="CalDavUser"/> on the local CalDAV server that tests/run starts.
+        /// </summary>
+        public static readonly string CalDavPrincipal = ConfigurationManager.AppSettings["CalDav.BaseUrl"] + CalDavUser + "/";
 
         /// <summary>
         /// Prepares a fresh host and returns the database folder.
@@ -60,6 +69,36 @@ namespace MimeNex.Tests.Support
                         command.Parameters.AddWithValue("p" + i, values[i]);
                     return command.ExecuteScalar();
                 }
+            }
+        }
+
+        /// <summary>
+        /// Makes an empty calendar in <see cref="CalDavPrincipal"/>, named by the given name with a
+        /// unique suffix, and returns its address, ending in a slash.
+        /// </summary>
+        public static string CreateCalendar(string name)
+        {
+            // The principal collection may be there from an earlier run; then MKCOL is refused.
+            Send("MKCOL", CalDavPrincipal);
+            var calendar = CalDavPrincipal + name + "-" + Guid.NewGuid().ToString("N") + "/";
+            Assert.Equal(HttpStatusCode.Created, Send("MKCALENDAR", calendar));
+            return calendar;
+        }
+
+        private static HttpStatusCode Send(string method, string url)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Method = method;
+            request.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(CalDavUser + ":pw")));
+            try
+            {
+                using (var response = (HttpWebResponse)request.GetResponse())
+                    return response.StatusCode;
+            }
+            catch (WebException exception) when (exception.Response != null)
+            {
+                using (var response = (HttpWebResponse)exception.Response)
+                    return response.StatusCode;
             }
         }
 

@@ -17,10 +17,10 @@ namespace MimeNex.Tests.Windows
             Form form = null;
             Panel panel = null;
             BackgroundJob backgroundJob = null;
-            int uiThreadId = UiThread.Run(() => Thread.CurrentThread.ManagedThreadId);
+            int uiThreadId = WindowDriver.Run(() => Thread.CurrentThread.ManagedThreadId);
             try
             {
-                UiThread.Run(() =>
+                WindowDriver.Run(() =>
                 {
                     form = new Form { StartPosition = FormStartPosition.Manual, Location = new Point(0, 0), ClientSize = new Size(400, 300) };
                     panel = new Panel { Location = new Point(10, 10), Size = new Size(300, 200) };
@@ -37,7 +37,7 @@ namespace MimeNex.Tests.Windows
                         int callbackThreadId = 0;
                         Exception reported = null;
                         bool called = false;
-                        UiThread.Run(() => backgroundJob.Run(panel, () =>
+                        WindowDriver.Run(() => backgroundJob.Run(panel, () =>
                         {
                             jobThreadId = Thread.CurrentThread.ManagedThreadId;
                             release.WaitOne(10000);
@@ -52,7 +52,7 @@ namespace MimeNex.Tests.Windows
 
                         // While the job runs, the overlay covers the panel, which is disabled, and
                         // the form cannot be closed.
-                        UiThread.Run(() =>
+                        WindowDriver.Run(() =>
                         {
                             var progressOverlay = Application.OpenForms.OfType<ProgressOverlay>().Single();
                             Assert.True(backgroundJob.IsRunning);
@@ -64,8 +64,8 @@ namespace MimeNex.Tests.Windows
                         });
 
                         release.Set();
-                        UiThread.WaitUntil(() => called, "the callback is called");
-                        UiThread.Run(() =>
+                        WindowDriver.WaitUntil(() => called, "the callback is called");
+                        WindowDriver.Run(() =>
                         {
                             Assert.False(Application.OpenForms.OfType<ProgressOverlay>().Single().Visible);
                             Assert.True(panel.Enabled);
@@ -78,7 +78,7 @@ namespace MimeNex.Tests.Windows
             }
             finally
             {
-                UiThread.Run(() =>
+                WindowDriver.Run(() =>
                 {
                     if (backgroundJob != null)
                         backgroundJob.Dispose();

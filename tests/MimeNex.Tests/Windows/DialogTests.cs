@@ -18,12 +18,12 @@ namespace MimeNex.Tests.Windows
         public void LicenseDialogShowsTheFeaturesAndRestoresTheKeyWhenClosedWithoutOk()
         {
             var license = new TestLicense { Key = "UNVOLLSTAENDIG" };
-            UiThread.Run(() =>
+            WindowDriver.Run(() =>
             {
                 using (var dialog = new LicenseDialog(license))
                 {
                     dialog.Show();
-                    Assert.Equal(license.GetFeatures(), Descendants(dialog).OfType<StatusListBox>().Single().Items.Cast<string>());
+                    Assert.Equal(license.GetFeatures(), WindowDriver.Descendants(dialog).OfType<StatusListBox>().Single().Items.Cast<string>());
 
                     // The incomplete key in the box clears the licence key while the dialog is
                     // open; closing without OK puts it back and saves nothing.
@@ -41,36 +41,22 @@ namespace MimeNex.Tests.Windows
             var expected = new MimeNex.ThirdParty().GetInfos()
                 .Concat(new MimeNex.Windows.Forms.ThirdParty().GetInfos())
                 .Concat(new TestThirdParty().GetInfos());
-            string shownList = null;
-            UiThread.Run(() =>
+            var dialog = WindowDriver.Run(() =>
             {
-                using (var dialog = new AboutDialog())
-                {
-                    dialog.AddThirdParty(new TestThirdParty());
-                    dialog.Show();
-                    Assert.NotNull(Descendants(dialog).OfType<PictureBox>().Single().BackgroundImage);
-
-                    // The list opens modally: a timer reads it and closes it.
-                    var timer = new Timer { Interval = 100 };
-                    timer.Tick += delegate
-                    {
-                        var listDialog = Application.OpenForms.OfType<Dialog>().FirstOrDefault(form => form != dialog && form.Visible);
-                        if (listDialog != null)
-                        {
-                            timer.Stop();
-                            shownList = Descendants(listDialog).OfType<TextBox>().Single().Text;
-                            listDialog.Close();
-                        }
-                    };
-                    timer.Start();
-                    var linkLabel = Descendants(dialog).OfType<ExLinkLabel>().Single(label => label.Text == "Komponenten und Lizenzen");
-                    typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic)
-                        .Invoke(linkLabel, new object[] { new LinkLabelLinkClickedEventArgs(linkLabel.Links[0]) });
-                    timer.Dispose();
-                    dialog.Close();
-                }
+                var aboutDialog = new AboutDialog();
+                aboutDialog.AddThirdParty(new TestThirdParty());
+                aboutDialog.Show();
+                return aboutDialog;
             });
-            Assert.Equal(string.Join(Separator, expected), shownList);
+            Assert.NotNull(WindowDriver.Run(() => WindowDriver.Descendants(dialog).OfType<PictureBox>().Single().BackgroundImage));
+
+            // The list opens modally.
+            var linkLabel = WindowDriver.Find<ExLinkLabel>(dialog, "thirdPartyLinkLabel");
+            WindowDriver.Post(() => typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(linkLabel, new object[] { new LinkLabelLinkClickedEventArgs(linkLabel.Links[0]) }));
+            var listDialog = WindowDriver.WaitForForm<Dialog>(form => form != dialog);
+            Assert.Equal(string.Join(Separator, expected), WindowDriver.Run(() => WindowDriver.Descendants(listDialog).OfType<TextBox>().Single().Text));
+            WindowDriver.Close(dialog);
         }
 
         [Fact]
@@ -86,13 +72,13 @@ namespace MimeNex.Tests.Windows
                 error = exception;
             }
 
-            UiThread.Run(() =>
+            WindowDriver.Run(() =>
             {
                 using (var window = new ErrorWindow(error) { License = new TestLicense { CustomerId = 4711 }, ReportEnabled = true })
                 {
                     window.Show();
-                    Assert.Contains(Descendants(window).OfType<Label>(), label => label.Text.Contains("Die Verbindung ist abgebrochen."));
-                    string details = Descendants(window).OfType<TextBox>().Single().Text;
+                    Assert.Contains(WindowDriver.Descendants(window).OfType<Label>(), label => label.Text.Contains("Die Verbindung ist abgebrochen."));
+                    string details = WindowDriver.Descendants(window).OfType<TextBox>().Single().Text;
                     Assert.Contains("Kundennummer: 4711", details);
                     Assert.Contains(error.ToString(), details);
 
@@ -102,47 +88,24 @@ namespace MimeNex.Tests.Windows
                     Buttons(window)["Schließen"].PerformClick();
                     Assert.True(window.IsDisposed);
                 }
-
-                // Without reporting there is nothing to copy; shown modally, as when the program
-                // fails, the window closes from its button.
-                using (var window = new ErrorWindow(error) { ReportEnabled = false })
-                {
-                    bool? copyShown = null;
-                    string details = null;
-                    var timer = new Timer { Interval = 100 };
-                    timer.Tick += delegate
-                    {
-                        if (window.Visible)
-                        {
-                            timer.Stop();
-                            copyShown = Buttons(window)["Details kopieren"].Visible;
-                            details = Descendants(window).OfType<TextBox>().Single().Text;
-                            Buttons(window)["Schließen"].PerformClick();
-                        }
-                    };
-                    timer.Start();
-                    window.ShowDialog();
-                    timer.Dispose();
-                    Assert.False(window.Visible);
-                    Assert.False(copyShown);
-                    Assert.DoesNotContain("Kundennummer", details);
-                }
             });
+
+            // Without reporting there is nothing to copy; shown modally, as when the program
+            // fails, the window closes from its button.
+            var modalWindow = WindowDriver.Run(() => new ErrorWindow(error) { ReportEnabled = false });
+            var shown = WindowDriver.Post(() => modalWindow.ShowDialog());
+            WindowDriver.WaitUntil(() => modalWindow.Visible, "the error window is shown");
+            Assert.False(WindowDriver.Run(() => Buttons(modalWindow)["Details kopieren"].Visible));
+            Assert.DoesNotContain("Kundennummer", WindowDriver.Run(() => WindowDriver.Descendants(modalWindow).OfType<TextBox>().Single().Text));
+            WindowDriver.Click(WindowDriver.Run(() => Buttons(modalWindow)["Schließen"]));
+            shown.Wait();
+            Assert.False(WindowDriver.Run(() => modalWindow.Visible));
+            WindowDriver.Run(modalWindow.Dispose);
         }
 
         private static Dictionary<string, Button> Buttons(Control control)
         {
-            return Descendants(control).OfType<Button>().ToDictionary(button => button.Text);
-        }
-
-        private static IEnumerable<Control> Descendants(Control control)
-        {
-            foreach (Control child in control.Controls)
-            {
-                yield return child;
-                foreach (Control descendant in Descendants(child))
-                    yield return descendant;
-            }
+            return WindowDriver.Descendants(control).OfType<Button>().ToDictionary(button => button.Text);
         }
 
         private class TestThirdParty : MimeNex.ThirdParty

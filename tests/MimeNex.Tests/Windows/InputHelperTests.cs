@@ -13,7 +13,7 @@ namespace MimeNex.Tests.Windows
 
         private static int FramePixel(Form form, Control field)
         {
-            using (var bitmap = UiThread.Paint(form))
+            using (var bitmap = WindowDriver.Paint(form))
             {
                 return bitmap.GetPixel(field.Left - 2, field.Top + field.Height / 2).ToArgb();
             }
@@ -28,7 +28,7 @@ namespace MimeNex.Tests.Windows
             TextBox otherBox = null;
             try
             {
-                UiThread.Run(() =>
+                WindowDriver.Run(() =>
                 {
                     form = new Form { StartPosition = FormStartPosition.Manual, Location = new Point(0, 0), ClientSize = new Size(300, 200) };
                     nameBox = new TextBox { Location = new Point(20, 20), Width = 150, Text = "   " };
@@ -58,8 +58,8 @@ namespace MimeNex.Tests.Windows
                     form.ActiveControl = nameBox;
                 });
 
-                UiThread.WaitUntil(() => Application.OpenForms.OfType<TooltipPopup>().Any(popup => popup.Visible), "the tooltip shows");
-                UiThread.Run(() =>
+                WindowDriver.WaitUntil(() => Application.OpenForms.OfType<TooltipPopup>().Any(popup => popup.Visible), "the tooltip shows");
+                WindowDriver.Run(() =>
                 {
                     var tooltipPopup = Application.OpenForms.OfType<TooltipPopup>().Single();
                     Assert.Equal("Das Feld darf nicht leer sein.", tooltipPopup.ErrorText);
@@ -77,7 +77,7 @@ namespace MimeNex.Tests.Windows
             }
             finally
             {
-                UiThread.Run(() =>
+                WindowDriver.Run(() =>
                 {
                     if (inputHelper != null)
                         inputHelper.Dispose();

@@ -1,9 +1,10 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using MimeNex.KalenderSync;
+using MimeNex.Tests.Windows;
 using Xunit;
 
 namespace MimeNex.Tests.KalenderSync.Windows
@@ -11,138 +12,101 @@ namespace MimeNex.Tests.KalenderSync.Windows
     /// <summary>
     /// Drives the link window as a user would (needs an X display, e.g. xvfb-run).
     /// </summary>
-    [Collection("WinForms")]
+    [Collection(WindowsFormsCollection.Name)]
     public class InterfaceWindowTests
     {
         [Fact]
         public void OkStoresOnlyCheckedAndReachableSettings()
         {
-            MimeNex.Tests.Windows.UiThread.Run(OkStoresOnlyCheckedAndReachableSettingsOnUiThread);
-        }
-
-        private void OkStoresOnlyCheckedAndReachableSettingsOnUiThread()
-        {
             var config = new Config();
-            int messageBoxes = 0;
 
-            // Message boxes are modal: a timer closes them as the user would, and counts them.
-            using (var closer = new Timer { Interval = 50 })
+            // An empty address is refused without an access test, and nothing is stored.
+            var link = new InterfaceConfig { Type = InterfaceType.Ics };
+            var before = Snapshot(link);
+            var window = Open(config, link);
+            WindowDriver.Click(Get<Button>(window, "okButton")).Wait();
+            Thread.Sleep(500);
+            Assert.Equal(DialogResult.None, window.DialogResult);
+            Assert.False(WindowDriver.Run(() => Application.OpenForms.Cast<Form>().Any(x => x.Modal)));
+            Assert.Equal(before, Snapshot(link));
+            WindowDriver.Close(window);
+
+            // Cancel leaves the link as it was, whatever the fields say.
+            var path = Path.Combine(Path.GetTempPath(), "interface-window-" + Guid.NewGuid().ToString("N") + ".ics");
+            window = Open(config, link);
+            WindowDriver.Run(() =>
             {
-                InterfaceWindow window = null;
-                closer.Tick += (sender, e) =>
-                {
-                    foreach (var form in Application.OpenForms.Cast<Form>().Where(x => x != window && x.Modal).ToList())
-                    {
-                        messageBoxes++;
-                        form.Close();
-                    }
-                };
-                closer.Start();
+                Get<TextBox>(window, "addressTextBox").Text = path;
+                Get<NumericUpDown>(window, "startDaysBox").Value = 14;
+            });
+            WindowDriver.Click(Get<Button>(window, "cancelButton")).Wait();
+            Assert.Equal(DialogResult.Cancel, window.DialogResult);
+            Assert.Equal(before, Snapshot(link));
+            WindowDriver.Close(window);
 
-                // An empty address is refused without an access test, and nothing is stored.
-                var link = new InterfaceConfig { Type = InterfaceType.Ics };
-                var before = Snapshot(link);
-                using (window = Open(config, link))
+            // A reachable iCalendar file is accepted and every field lands in the link.
+            try
+            {
+                window = Open(config, link);
+                WindowDriver.Run(() =>
                 {
-                    Click(window, "okButton");
-                    Pump(500);
-                    Assert.Equal(DialogResult.None, window.DialogResult);
-                    Assert.Equal(0, messageBoxes);
-                    Assert.Equal(before, Snapshot(link));
-                }
-
-                // Cancel leaves the link as it was, whatever the fields say.
-                var path = Path.Combine(Path.GetTempPath(), "interface-window-" + Guid.NewGuid().ToString("N") + ".ics");
-                using (window = Open(config, link))
-                {
-                    Get<TextBox>(window, "addressTextBox").Text = path;
+                    Get<TextBox>(window, "addressTextBox").Text = "  " + path + " ";
+                    Get<ComboBox>(window, "modeComboBox").SelectedValue = InterfaceMode.RemoteUpdate;
+                    Get<ComboBox>(window, "timezoneComboBox").SelectedValue = "Europe/Berlin";
                     Get<NumericUpDown>(window, "startDaysBox").Value = 14;
-                    Click(window, "cancelButton");
-                    Assert.Equal(DialogResult.Cancel, window.DialogResult);
-                    Assert.Equal(before, Snapshot(link));
-                }
+                    Get<NumericUpDown>(window, "endDaysBox").Value = 60;
+                });
+                WindowDriver.Click(Get<Button>(window, "okButton"));
+                WindowDriver.WaitUntil(() => window.DialogResult != DialogResult.None || Application.OpenForms.Cast<Form>().Any(x => x.Modal),
+                    "the link is checked", 20000);
 
-                // A reachable iCalendar file is accepted and every field lands in the link.
-                try
-                {
-                    using (window = Open(config, link))
-                    {
-                        Get<TextBox>(window, "addressTextBox").Text = "  " + path + " ";
-                        Get<ComboBox>(window, "modeComboBox").SelectedValue = InterfaceMode.RemoteUpdate;
-                        Get<ComboBox>(window, "timezoneComboBox").SelectedValue = "Europe/Berlin";
-                        Get<NumericUpDown>(window, "startDaysBox").Value = 14;
-                        Get<NumericUpDown>(window, "endDaysBox").Value = 60;
-                        Click(window, "okButton");
-                        WaitFor(() => window.DialogResult != DialogResult.None || messageBoxes > 0);
-
-                        Assert.Equal(0, messageBoxes);
-                        Assert.Equal(DialogResult.OK, window.DialogResult);
-                        Assert.Equal(path, link.Address);
-                        Assert.Equal(InterfaceMode.RemoteUpdate, link.Mode);
-                        Assert.Equal("Europe/Berlin", link.Timezone);
-                        Assert.Equal(TimeSpan.FromDays(-14), link.StartTimeSpan);
-                        Assert.Equal(TimeSpan.FromDays(60), link.EndTimeSpan);
-                        // The access test creates the file.
-                        Assert.True(File.Exists(path));
-                    }
-                }
-                finally
-                {
-                    File.Delete(path);
-                }
-
-                // A CalDAV address where nothing answers shows an error and keeps the window open.
-                var calDavLink = new InterfaceConfig { Type = InterfaceType.CalDav };
-                before = Snapshot(calDavLink);
-                using (window = Open(config, calDavLink))
-                {
-                    Get<TextBox>(window, "addressTextBox").Text = "http://127.0.0.1:1/user/calendar/";
-                    Get<TextBox>(window, "usernameTextBox").Text = "user";
-                    Get<TextBox>(window, "passwordTextBox").Text = "secret";
-                    Click(window, "okButton");
-                    WaitFor(() => window.DialogResult != DialogResult.None || messageBoxes > 0);
-                    Pump(200);
-
-                    Assert.Equal(1, messageBoxes);
-                    Assert.Equal(DialogResult.None, window.DialogResult);
-                    Assert.True(window.Visible);
-                    Assert.Equal(before, Snapshot(calDavLink));
-                }
+                Assert.Equal(DialogResult.OK, window.DialogResult);
+                Assert.Equal(path, link.Address);
+                Assert.Equal(InterfaceMode.RemoteUpdate, link.Mode);
+                Assert.Equal("Europe/Berlin", link.Timezone);
+                Assert.Equal(TimeSpan.FromDays(-14), link.StartTimeSpan);
+                Assert.Equal(TimeSpan.FromDays(60), link.EndTimeSpan);
+                // The access test creates the file.
+                Assert.True(File.Exists(path));
+                WindowDriver.Close(window);
             }
+            finally
+            {
+                File.Delete(path);
+            }
+
+            // A CalDAV address where nothing answers shows an error and keeps the window open.
+            var calDavLink = new InterfaceConfig { Type = InterfaceType.CalDav };
+            before = Snapshot(calDavLink);
+            window = Open(config, calDavLink);
+            WindowDriver.Run(() =>
+            {
+                Get<TextBox>(window, "addressTextBox").Text = "http://127.0.0.1:1/user/calendar/";
+                Get<TextBox>(window, "usernameTextBox").Text = "user";
+                Get<TextBox>(window, "passwordTextBox").Text = "secret";
+            });
+            WindowDriver.Click(Get<Button>(window, "okButton"));
+
+            Assert.Equal("Error", WindowDriver.Answer("OK", 20000).Kind);
+            Assert.Equal(DialogResult.None, window.DialogResult);
+            Assert.True(WindowDriver.Run(() => window.Visible));
+            Assert.Equal(before, Snapshot(calDavLink));
+            WindowDriver.Close(window);
         }
 
         private static InterfaceWindow Open(Config config, InterfaceConfig link)
         {
-            var window = new InterfaceWindow(config, link, true);
-            window.Show();
-            Application.DoEvents();
-            return window;
+            return WindowDriver.Run(() =>
+            {
+                var window = new InterfaceWindow(config, link, true);
+                window.Show();
+                return window;
+            });
         }
 
         private static T Get<T>(Form window, string name) where T : Control
         {
-            return (T)window.Controls.Find(name, true).Single();
-        }
-
-        private static void Click(Form window, string name)
-        {
-            Get<Button>(window, name).PerformClick();
-            Application.DoEvents();
-        }
-
-        private static void WaitFor(Func<bool> condition, int timeoutMilliseconds = 20000)
-        {
-            var stopwatch = Stopwatch.StartNew();
-            while (!condition() && stopwatch.ElapsedMilliseconds < timeoutMilliseconds)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(10);
-            }
-        }
-
-        private static void Pump(int milliseconds)
-        {
-            WaitFor(() => false, milliseconds);
+            return WindowDriver.Find<T>(window, name);
         }
 
         private static string Snapshot(InterfaceConfig link)

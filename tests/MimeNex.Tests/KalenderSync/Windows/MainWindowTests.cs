@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Security.Principal;
-using System.Threading;
 using System.Windows.Forms;
 using MimeNex.Configuration;
 using MimeNex.KalenderSync;
@@ -57,16 +55,16 @@ namespace MimeNex.Tests.KalenderSync.Windows
 
             // Add a file link for Anna through the link window.
             var path = Path.Combine(databaseDirectory, "anna.ics");
-            UiThread.Run(() =>
+            WindowDriver.Run(() =>
             {
                 Get<ComboBox>("therapistComboBox").SelectedValue = 1;
                 Get<ComboBox>("interfaceComboBox").SelectedValue = InterfaceType.Ics;
             });
             WindowDriver.Click(Get<Button>("addButton"));
             var linkWindow = WindowDriver.WaitForForm<InterfaceWindow>();
-            UiThread.Run(() => WindowDriver.Find<TextBox>(linkWindow, "addressTextBox").Text = path);
+            WindowDriver.Run(() => WindowDriver.Find<TextBox>(linkWindow, "addressTextBox").Text = path);
             WindowDriver.Click(WindowDriver.Find<Button>(linkWindow, "okButton"));
-            UiThread.WaitUntil(() => Items("interfacesListBox").Length == 2, "the new link is listed");
+            WindowDriver.WaitUntil(() => Items("interfacesListBox").Length == 2, "the new link is listed");
 
             Assert.Equal(new[] { "Keller, Jonas (" + IcsName + ")", "Berger, Anna (" + IcsName + ")" }, Items("interfacesListBox"));
             var saved = SavedConfig().InterfaceConfigs;
@@ -95,7 +93,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
             // Cancel: the link stays as it was and nothing is saved.
             WindowDriver.Click(Get<Button>("editButton"));
             var linkWindow = WindowDriver.WaitForForm<InterfaceWindow>();
-            UiThread.Run(() => WindowDriver.Find<NumericUpDown>(linkWindow, "startDaysBox").Value = 14);
+            WindowDriver.Run(() => WindowDriver.Find<NumericUpDown>(linkWindow, "startDaysBox").Value = 14);
             WindowDriver.Click(WindowDriver.Find<Button>(linkWindow, "cancelButton"));
             WindowDriver.WaitUntilClosed(linkWindow);
 
@@ -105,7 +103,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
             // OK: the changed link is stored and still listed under its name.
             WindowDriver.Click(Get<Button>("editButton"));
             linkWindow = WindowDriver.WaitForForm<InterfaceWindow>();
-            UiThread.Run(() => WindowDriver.Find<NumericUpDown>(linkWindow, "startDaysBox").Value = 14);
+            WindowDriver.Run(() => WindowDriver.Find<NumericUpDown>(linkWindow, "startDaysBox").Value = 14);
             WindowDriver.Click(WindowDriver.Find<Button>(linkWindow, "okButton"));
             WindowDriver.WaitUntilClosed(linkWindow);
 
@@ -126,14 +124,14 @@ namespace MimeNex.Tests.KalenderSync.Windows
             Open();
             Select(0);
 
-            Assert.Equal("Deaktivieren", UiThread.Run(() => Get<Button>("toggleButton").Text));
+            Assert.Equal("Deaktivieren", WindowDriver.Run(() => Get<Button>("toggleButton").Text));
             WindowDriver.Click(Get<Button>("toggleButton"));
-            UiThread.WaitUntil(() => Get<Button>("toggleButton").Text == "Aktivieren", "the toggle button offers to enable");
+            WindowDriver.WaitUntil(() => Get<Button>("toggleButton").Text == "Aktivieren", "the toggle button offers to enable");
             Assert.Equal(new[] { "[Deaktiviert] Berger, Anna (" + IcsName + ")" }, Items("interfacesListBox"));
             Assert.False(SavedConfig().InterfaceConfigs.Single().Enabled);
 
             WindowDriver.Click(Get<Button>("toggleButton"));
-            UiThread.WaitUntil(() => Get<Button>("toggleButton").Text == "Deaktivieren", "the toggle button offers to disable");
+            WindowDriver.WaitUntil(() => Get<Button>("toggleButton").Text == "Deaktivieren", "the toggle button offers to disable");
             Assert.Equal(new[] { "Berger, Anna (" + IcsName + ")" }, Items("interfacesListBox"));
             Assert.True(SavedConfig().InterfaceConfigs.Single().Enabled);
 
@@ -147,7 +145,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
             // Yes removes it and its sync state.
             WindowDriver.Click(Get<Button>("deleteButton"));
             WindowDriver.Answer("Yes");
-            UiThread.WaitUntil(() => Items("interfacesListBox").Length == 0, "the link is no longer listed");
+            WindowDriver.WaitUntil(() => Items("interfacesListBox").Length == 0, "the link is no longer listed");
             Assert.Empty(SavedConfig().InterfaceConfigs);
             Assert.False(File.Exists(statePath));
         }
@@ -174,7 +172,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
             // With the failing link disabled, the sync succeeds.
             Select(1);
             WindowDriver.Click(Get<Button>("toggleButton"));
-            UiThread.WaitUntil(() => Items("interfacesListBox")[1].StartsWith("[Deaktiviert] "), "the link is disabled");
+            WindowDriver.WaitUntil(() => Items("interfacesListBox")[1].StartsWith("[Deaktiviert] "), "the link is disabled");
             WindowDriver.Click(Get<Button>("syncButton"));
             box = WindowDriver.Answer("OK", 60000);
             Assert.Equal("Die Synchronisierung wurde erfolgreich abgeschlossen.\r\n\r\n" +
@@ -192,7 +190,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
             var box = WindowDriver.Answer("OK");
 
             Assert.Equal("Diese Funktion steht in der Testversion nicht zur Verfügung.", box.Text);
-            Assert.False(UiThread.Run(() => Application.OpenForms.OfType<PastSyncWindow>().Any()));
+            Assert.False(WindowDriver.Run(() => Application.OpenForms.OfType<PastSyncWindow>().Any()));
         }
 
         [Fact]
@@ -239,7 +237,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
 
             WindowDriver.Click(MenuItem("Hilfe", "Lizenz..."));
             var licenseDialog = WindowDriver.WaitForForm<LicenseDialog>();
-            Assert.Contains("i Die Testversion ist freigeschaltet.", UiThread.Run(() =>
+            Assert.Contains("i Die Testversion ist freigeschaltet.", WindowDriver.Run(() =>
                 WindowDriver.Find<StatusListBox>(licenseDialog, "featureListBox").Items.Cast<string>().ToList()));
             WindowDriver.Click(WindowDriver.Find<Button>(licenseDialog, "abortButton"));
             WindowDriver.WaitUntilClosed(licenseDialog);
@@ -250,7 +248,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
             WindowDriver.Click(WindowDriver.Find<Button>(aboutDialog, "okButton"));
             WindowDriver.WaitUntilClosed(aboutDialog);
 
-            Assert.True(UiThread.Run(() => window.Visible));
+            Assert.True(WindowDriver.Run(() => window.Visible));
         }
 
         [Fact]
@@ -259,9 +257,9 @@ namespace MimeNex.Tests.KalenderSync.Windows
             // No task: unchecked, the saved interval shown and the box disabled.
             Config.Instance.IntervalInMinutes = 20;
             Open();
-            Assert.False(UiThread.Run(() => Get<CheckBox>("autoCheckBox").Checked));
-            Assert.Equal(20m, UiThread.Run(() => Get<NumericUpDown>("intervalMinutesBox").Value));
-            Assert.False(UiThread.Run(() => Get<NumericUpDown>("intervalMinutesBox").Enabled));
+            Assert.False(WindowDriver.Run(() => Get<CheckBox>("autoCheckBox").Checked));
+            Assert.Equal(20m, WindowDriver.Run(() => Get<NumericUpDown>("intervalMinutesBox").Value));
+            Assert.False(WindowDriver.Run(() => Get<NumericUpDown>("intervalMinutesBox").Enabled));
             WindowDriver.Close(window);
 
             // The user's task: checked with its interval, and the box enabled.
@@ -270,9 +268,9 @@ namespace MimeNex.Tests.KalenderSync.Windows
                 scheduler.CreateOrUpdateTask(TimeSpan.FromMinutes(45));
             }
             Open();
-            Assert.True(UiThread.Run(() => Get<CheckBox>("autoCheckBox").Checked));
-            Assert.Equal(45m, UiThread.Run(() => Get<NumericUpDown>("intervalMinutesBox").Value));
-            Assert.True(UiThread.Run(() => Get<NumericUpDown>("intervalMinutesBox").Enabled));
+            Assert.True(WindowDriver.Run(() => Get<CheckBox>("autoCheckBox").Checked));
+            Assert.Equal(45m, WindowDriver.Run(() => Get<NumericUpDown>("intervalMinutesBox").Value));
+            Assert.True(WindowDriver.Run(() => Get<NumericUpDown>("intervalMinutesBox").Enabled));
         }
 
         [Fact]
@@ -280,7 +278,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
         {
             // Without automatic sync, a new interval is only saved: closing asks nothing.
             Open();
-            UiThread.Run(() => Get<NumericUpDown>("intervalMinutesBox").Value = 50);
+            WindowDriver.Run(() => Get<NumericUpDown>("intervalMinutesBox").Value = 50);
             WindowDriver.Click(MenuItem("Datei", "Beenden"));
             WindowDriver.WaitUntilClosed(window);
             Assert.Equal(50, SavedConfig().IntervalInMinutes);
@@ -288,7 +286,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
             // Switched on at 15 minutes: the user is told that the schedule is changed with
             // administrator rights, and the interval is saved.
             Open();
-            UiThread.Run(() =>
+            WindowDriver.Run(() =>
             {
                 Get<CheckBox>("autoCheckBox").Checked = true;
                 Get<NumericUpDown>("intervalMinutesBox").Value = 15;
@@ -319,7 +317,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
 
         private void Open()
         {
-            window = UiThread.Run(() =>
+            window = WindowDriver.Run(() =>
             {
                 var mainWindow = new MainWindow();
                 mainWindow.Show();
@@ -334,7 +332,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
 
         private string[] Items(string listName)
         {
-            return UiThread.Run(() =>
+            return WindowDriver.Run(() =>
             {
                 var list = Get<ListControl>(listName);
                 var items = list is ListBox ? ((ListBox)list).Items.Cast<object>() : ((ComboBox)list).Items.Cast<object>();
@@ -344,12 +342,12 @@ namespace MimeNex.Tests.KalenderSync.Windows
 
         private void Select(int index)
         {
-            UiThread.Run(() => Get<ListBox>("interfacesListBox").SelectedIndex = index);
+            WindowDriver.Run(() => Get<ListBox>("interfacesListBox").SelectedIndex = index);
         }
 
         private MenuItem MenuItem(string menu, string item)
         {
-            return UiThread.Run(() => window.Menu.MenuItems.Cast<MenuItem>().Single(x => x.Text == menu)
+            return WindowDriver.Run(() => window.Menu.MenuItems.Cast<MenuItem>().Single(x => x.Text == menu)
                 .MenuItems.Cast<MenuItem>().Single(x => x.Text == item));
         }
 
@@ -374,178 +372,6 @@ namespace MimeNex.Tests.KalenderSync.Windows
             {
                 return reader.Read().GetEvents().Select(x => x.Summary).OrderBy(x => x).ToArray();
             }
-        }
-    }
-
-    /// <summary>
-    /// Drives a window shown on the shared UI thread from the test thread: a click is posted to
-    /// the UI thread, so a modal dialog it opens waits there while the test finds and answers it.
-    /// </summary>
-    internal static class WindowDriver
-    {
-        private static Control marshal;
-
-        /// <summary>
-        /// A message box as it was shown.
-        /// </summary>
-        public class Box
-        {
-            public string Text;
-            /// <summary>Error, Information or Question, after the icon.</summary>
-            public string Kind;
-        }
-
-        public static T Find<T>(Form form, string name) where T : Control
-        {
-            return UiThread.Run(() => (T)form.Controls.Find(name, true).Single());
-        }
-
-        /// <summary>
-        /// A click whose handler may still be running, e.g. waiting in a dialog it opened.
-        /// </summary>
-        public class Handling
-        {
-            internal volatile bool Done;
-
-            /// <summary>
-            /// Waits until the click's handler has returned.
-            /// </summary>
-            public void Wait(int timeoutMilliseconds = 10000)
-            {
-                UiThread.WaitUntil(() => Done, "the click is handled", timeoutMilliseconds);
-            }
-        }
-
-        /// <summary>
-        /// Clicks a button or menu item on the UI thread without waiting for what it opens.
-        /// </summary>
-        public static Handling Click(object target)
-        {
-            return Post(() =>
-            {
-                if (target is MenuItem)
-                    ((MenuItem)target).PerformClick();
-                else
-                    ((Button)target).PerformClick();
-            });
-        }
-
-        /// <summary>
-        /// Waits for a shown form of the type and returns it.
-        /// </summary>
-        public static T WaitForForm<T>(int timeoutMilliseconds = 10000) where T : Form
-        {
-            T form = null;
-            UiThread.WaitUntil(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible)) != null,
-                typeof(T).Name + " is shown", timeoutMilliseconds);
-            return form;
-        }
-
-        /// <summary>
-        /// Waits until the form is closed and disposed, that is, until its closing code has run.
-        /// </summary>
-        public static void WaitUntilClosed(Form form, int timeoutMilliseconds = 10000)
-        {
-            UiThread.WaitUntil(() => form.IsDisposed, form.GetType().Name + " is closed", timeoutMilliseconds);
-        }
-
-        /// <summary>
-        /// Waits for a message box, presses the button with the text ("OK", "Yes", "No") and
-        /// returns what the box said.
-        /// </summary>
-        public static Box Answer(string button, int timeoutMilliseconds = 10000)
-        {
-            Form form = WaitForMessageBox(timeoutMilliseconds);
-            return UiThread.Run(() =>
-            {
-                var box = new Box
-                {
-                    Text = (string)Field(form, "msgbox_text"),
-                    Kind = Field(form, "alert_type").ToString(),
-                };
-                var found = form.Controls.OfType<Button>().FirstOrDefault(x => x.Text == button);
-                if (found == null)
-                    Assert.Fail("The message box \"" + box.Text + "\" has no button " + button + ".");
-                found.PerformClick();
-                return box;
-            });
-        }
-
-        /// <summary>
-        /// Closes the window, answering the message box it may show on the way, and waits until
-        /// it is gone.
-        /// </summary>
-        public static void Close(Form window)
-        {
-            // Dialogs left open by a failed test are closed first.
-            UiThread.Run(() =>
-            {
-                foreach (var form in Application.OpenForms.Cast<Form>().Where(x => x != window && x.Modal).ToList())
-                    form.Close();
-            });
-            if (UiThread.Run(() => window.IsDisposed))
-                return;
-            Post(window.Close);
-            var end = DateTime.UtcNow.AddSeconds(30);
-            while (!UiThread.Run(() => window.IsDisposed) && DateTime.UtcNow < end)
-            {
-                UiThread.Run(() =>
-                {
-                    foreach (var form in Application.OpenForms.Cast<Form>().Where(IsMessageBox).ToList())
-                        form.Close();
-                });
-                Thread.Sleep(20);
-            }
-            Assert.True(UiThread.Run(() => window.IsDisposed), "The window did not close.");
-        }
-
-        private static Form WaitForMessageBox(int timeoutMilliseconds)
-        {
-            Form form = null;
-            UiThread.WaitUntil(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && IsMessageBox(x))) != null,
-                "a message box is shown", timeoutMilliseconds);
-            return form;
-        }
-
-        private static bool IsMessageBox(Form form)
-        {
-            return form.GetType().FullName == "System.Windows.Forms.MessageBox+MessageBoxForm";
-        }
-
-        private static object Field(Form form, string name)
-        {
-            return form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-        }
-
-        /// <summary>
-        /// Runs the action on the UI thread after the current call returns, with the UI thread's
-        /// synchronization context, so that background work it starts reports back there.
-        /// </summary>
-        private static Handling Post(Action action)
-        {
-            var handling = new Handling();
-            UiThread.Run(() =>
-            {
-                var context = SynchronizationContext.Current;
-                if (marshal == null)
-                {
-                    marshal = new Control();
-                    marshal.CreateControl();
-                }
-                marshal.BeginInvoke((MethodInvoker)(() =>
-                {
-                    SynchronizationContext.SetSynchronizationContext(context);
-                    try
-                    {
-                        action();
-                    }
-                    finally
-                    {
-                        handling.Done = true;
-                    }
-                }));
-            });
-            return handling;
         }
     }
 }

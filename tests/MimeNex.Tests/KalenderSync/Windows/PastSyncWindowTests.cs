@@ -48,16 +48,16 @@ namespace MimeNex.Tests.KalenderSync.Windows
             Open();
 
             Assert.Equal(new[] { "Berger, Anna (iCalendar-Datei (*.ics))", "Keller, Jonas (iCalendar-Datei (*.ics))", "Wolf, Sophie (iCalendar-Datei (*.ics))" },
-                UiThread.Run(() =>
+                WindowDriver.Run(() =>
                 {
                     var links = Get<ComboBox>("interfaceComboBox");
                     return links.Items.Cast<object>().Select(links.GetItemText).ToArray();
                 }));
             // The last 30 days up to yesterday are offered.
-            Assert.Equal(DateTime.Today.AddDays(-30), UiThread.Run(() => Get<DateTimePicker>("fromDatePicker").Value.Date));
-            Assert.Equal(DateTime.Today.AddDays(-1), UiThread.Run(() => Get<DateTimePicker>("toDatePicker").Value.Date));
+            Assert.Equal(DateTime.Today.AddDays(-30), WindowDriver.Run(() => Get<DateTimePicker>("fromDatePicker").Value.Date));
+            Assert.Equal(DateTime.Today.AddDays(-1), WindowDriver.Run(() => Get<DateTimePicker>("toDatePicker").Value.Date));
 
-            UiThread.Run(() => Get<ComboBox>("interfaceComboBox").SelectedValue = jonas);
+            WindowDriver.Run(() => Get<ComboBox>("interfaceComboBox").SelectedValue = jonas);
             WindowDriver.Click(Get<Button>("syncButton"));
             var box = WindowDriver.Answer("OK", 60000);
 
@@ -74,7 +74,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
         public void RefusesAPeriodThatEndsBeforeItStartsAndReportsAFailedSync()
         {
             Open();
-            UiThread.Run(() =>
+            WindowDriver.Run(() =>
             {
                 Get<ComboBox>("interfaceComboBox").SelectedValue = anna;
                 Get<DateTimePicker>("fromDatePicker").Value = DateTime.Today.AddDays(-1);
@@ -88,7 +88,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
             Assert.False(File.Exists(anna.Address));
 
             // A link that cannot be synced is reported.
-            UiThread.Run(() =>
+            WindowDriver.Run(() =>
             {
                 Get<ComboBox>("interfaceComboBox").SelectedValue = sophie;
                 Get<DateTimePicker>("fromDatePicker").Value = DateTime.Today.AddDays(-5);
@@ -102,7 +102,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
 
         private void Open()
         {
-            window = UiThread.Run(() =>
+            window = WindowDriver.Run(() =>
             {
                 var form = new PastSyncWindow(Config.Instance);
                 form.Show();

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -26,34 +25,6 @@ namespace MimeNex.Tests.KalenderSync.Windows
             return thread;
         }
 
-        private static T WaitForForm<T>(Func<T, bool> match) where T : Form
-        {
-            var end = DateTime.UtcNow.AddSeconds(20);
-            while (DateTime.UtcNow < end)
-            {
-                var form = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.IsHandleCreated && x.Visible && match(x));
-                if (form != null)
-                    return form;
-                Thread.Sleep(50);
-            }
-            throw new TimeoutException(typeof(T).Name + " was not shown.");
-        }
-
-        private static void Press(Form form, string text)
-        {
-            form.Invoke((MethodInvoker)(() => Descendants(form).OfType<Button>().Single(x => x.Text == text).PerformClick()));
-        }
-
-        private static IEnumerable<Control> Descendants(Control control)
-        {
-            foreach (Control child in control.Controls)
-            {
-                yield return child;
-                foreach (var descendant in Descendants(child))
-                    yield return descendant;
-            }
-        }
-
         [Fact]
         public void StartChecksTheHostAsksForTheLicenceAndOpensTheMainWindow()
         {
@@ -65,17 +36,15 @@ namespace MimeNex.Tests.KalenderSync.Windows
 
             // Without the host's settings file the start only says what it needs.
             var thread = Start();
-            var message = WaitForForm<Form>(x => x.GetType().Name == "MessageBoxForm");
-            Assert.Contains("Version 17.5.1", (string)message.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(message));
-            Press(message, "OK");
+            Assert.Contains("Version 17.5.1", WindowDriver.Answer("OK", 20000).Text);
             Assert.True(thread.Join(10000));
             Assert.False(Application.OpenForms.OfType<MainWindow>().Any());
 
             // With it the licence is asked for; "Fortfahren" goes on as the trial.
             File.WriteAllText(iniPath, ini);
             thread = Start();
-            Press(WaitForForm<LicenseDialog>(x => true), "Fortfahren");
-            var mainWindow = WaitForForm<MainWindow>(x => true);
+            WindowDriver.Click(WindowDriver.Find<Button>(WindowDriver.WaitForForm<LicenseDialog>(null, 20000), "okButton"));
+            var mainWindow = WindowDriver.WaitForForm<MainWindow>(null, 20000);
             Assert.False(MimeNex.KalenderSync.License.Instance.IsValid());
             mainWindow.Invoke((MethodInvoker)mainWindow.Close);
             Assert.True(thread.Join(20000));
