@@ -1,9 +1,9 @@
 // Stand-in for the SharpSerializer library (namespace Polenter.Serialization), which cannot be had here.
 // It keeps an object graph in the XML file whose path the caller gives: the public read-write properties
 // of each object, recursively, with the object's assembly-qualified type name, so that Deserialize gives
-// back an instance of the saved type. Values are written culture-invariant. Supported values: strings,
-// numbers, bool, char, enums, TimeSpan, DateTime, Guid, nullables of these, lists and arrays, and objects
-// made of these. Properties without a public getter and setter, and indexers, are skipped.
+// back an instance of the saved type. Values are written culture-invariant. Supported values are those that
+// the config and licence classes hold: strings, int, bool, enums, TimeSpan, lists, and objects made of
+// these. Properties without a public getter and setter, and indexers, are skipped.
 
 using System;
 using System.Collections;
@@ -37,7 +37,7 @@ namespace Polenter.Serialization
             using (XmlWriter writer = XmlWriter.Create(filename, settings))
             {
                 writer.WriteStartDocument();
-                WriteValue(writer, null, data, typeof(object));
+                WriteValue(writer, null, data);
                 writer.WriteEndDocument();
             }
         }
@@ -53,7 +53,7 @@ namespace Polenter.Serialization
             return ReadValue(document.DocumentElement, typeof(object));
         }
 
-        private static void WriteValue(XmlWriter writer, string name, object value, Type declaredType)
+        private static void WriteValue(XmlWriter writer, string name, object value)
         {
             if (value == null)
             {
@@ -68,10 +68,6 @@ namespace Polenter.Serialization
             {
                 writer.WriteStartElement(SimpleElement);
                 WriteName(writer, name);
-                if (type != (Nullable.GetUnderlyingType(declaredType) ?? declaredType))
-                {
-                    writer.WriteAttributeString(TypeAttribute, type.AssemblyQualifiedName);
-                }
                 writer.WriteString(ToText(value));
                 writer.WriteEndElement();
                 return;
@@ -83,17 +79,16 @@ namespace Polenter.Serialization
             writer.WriteAttributeString(TypeAttribute, type.AssemblyQualifiedName);
             if (list != null)
             {
-                Type itemType = GetItemType(type);
                 foreach (object item in list)
                 {
-                    WriteValue(writer, null, item, itemType);
+                    WriteValue(writer, null, item);
                 }
             }
             else
             {
                 foreach (PropertyInfo property in GetProperties(type))
                 {
-                    WriteValue(writer, property.Name, property.GetValue(value, null), property.PropertyType);
+                    WriteValue(writer, property.Name, property.GetValue(value, null));
                 }
             }
             writer.WriteEndElement();
@@ -114,10 +109,7 @@ namespace Polenter.Serialization
                 case NullElement:
                     return null;
                 case SimpleElement:
-                    Type simpleType = element.HasAttribute(TypeAttribute)
-                        ? ResolveType(element.GetAttribute(TypeAttribute))
-                        : Nullable.GetUnderlyingType(declaredType) ?? declaredType;
-                    return FromText(element.InnerText, simpleType);
+                    return FromText(element.InnerText, declaredType);
                 case CollectionElement:
                     return ReadCollection(element);
                 case ComplexElement:
@@ -131,21 +123,10 @@ namespace Polenter.Serialization
         {
             Type type = ResolveType(element.GetAttribute(TypeAttribute));
             Type itemType = GetItemType(type);
-            List<object> items = ChildElements(element).Select(child => ReadValue(child, itemType)).ToList();
-            if (type.IsArray)
-            {
-                Array array = Array.CreateInstance(itemType, items.Count);
-                for (int i = 0; i < items.Count; i++)
-                {
-                    array.SetValue(items[i], i);
-                }
-                return array;
-            }
-
             var list = (IList)Activator.CreateInstance(type, nonPublic: true);
-            foreach (object item in items)
+            foreach (XmlElement child in ChildElements(element))
             {
-                list.Add(item);
+                list.Add(ReadValue(child, itemType));
             }
             return list;
         }
@@ -189,13 +170,9 @@ namespace Polenter.Serialization
 
         private static Type GetItemType(Type collectionType)
         {
-            if (collectionType.IsArray)
-            {
-                return collectionType.GetElementType();
-            }
-            Type listInterface = collectionType.GetInterfaces()
-                .FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IList<>));
-            return listInterface != null ? listInterface.GetGenericArguments()[0] : typeof(object);
+            return collectionType.GetInterfaces()
+                .First(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IList<>))
+                .GetGenericArguments()[0];
         }
 
         private static Type ResolveType(string name)
@@ -221,13 +198,11 @@ namespace Polenter.Serialization
 
         private static bool IsSimple(Type type)
         {
-            return type.IsPrimitive
+            return type == typeof(int)
+                || type == typeof(bool)
                 || type.IsEnum
                 || type == typeof(string)
-                || type == typeof(decimal)
-                || type == typeof(DateTime)
-                || type == typeof(TimeSpan)
-                || type == typeof(Guid);
+                || type == typeof(TimeSpan);
         }
 
         private static string ToText(object value)
@@ -240,10 +215,6 @@ namespace Polenter.Serialization
             {
                 return value.ToString();
             }
-            if (value is DateTime dateTime)
-            {
-                return XmlConvert.ToString(dateTime, XmlDateTimeSerializationMode.RoundtripKind);
-            }
             if (value is TimeSpan timeSpan)
             {
                 return timeSpan.ToString("c", CultureInfo.InvariantCulture);
@@ -252,17 +223,7 @@ namespace Polenter.Serialization
             {
                 return XmlConvert.ToString(flag);
             }
-            if (value is char character)
-            {
-                return XmlConvert.ToString(character);
-            }
-            if (value is Guid guid)
-            {
-                return XmlConvert.ToString(guid);
-            }
-            // "R" keeps every digit of a float or double.
-            string format = value is double || value is float ? "R" : null;
-            return ((IFormattable)value).ToString(format, CultureInfo.InvariantCulture);
+            return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
         }
 
         private static object FromText(string text, Type type)
@@ -275,10 +236,6 @@ namespace Polenter.Serialization
             {
                 return Enum.Parse(type, text);
             }
-            if (type == typeof(DateTime))
-            {
-                return XmlConvert.ToDateTime(text, XmlDateTimeSerializationMode.RoundtripKind);
-            }
             if (type == typeof(TimeSpan))
             {
                 return TimeSpan.ParseExact(text, "c", CultureInfo.InvariantCulture);
@@ -286,14 +243,6 @@ namespace Polenter.Serialization
             if (type == typeof(bool))
             {
                 return XmlConvert.ToBoolean(text);
-            }
-            if (type == typeof(char))
-            {
-                return XmlConvert.ToChar(text);
-            }
-            if (type == typeof(Guid))
-            {
-                return XmlConvert.ToGuid(text);
             }
             return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }

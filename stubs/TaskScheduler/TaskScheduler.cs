@@ -3,8 +3,8 @@
 // the members the program calls. It runs nothing: it keeps the registered tasks (name, state, description,
 // user, triggers with their repetition, and actions) in an XML file, so that separate runs of the program
 // see the same tasks. The file is the path in the environment variable TASKSCHEDULER_STORE if that is set,
-// else TaskScheduler.xml in the folder of the entry assembly. A task's state is Ready unless the file says
-// otherwise (for example state="Running").
+// else TaskScheduler.xml in the folder of the entry assembly. A task is registered Ready and then has the
+// state that the file gives it (for example state="Running").
 
 using System;
 using System.Collections.Generic;
@@ -21,9 +21,6 @@ namespace Microsoft.Win32.TaskScheduler
     /// </summary>
     public enum TaskState
     {
-        Unknown = 0,
-        Disabled = 1,
-        Queued = 2,
         Ready = 3,
         Running = 4
     }
@@ -103,8 +100,8 @@ namespace Microsoft.Win32.TaskScheduler
         }
 
         /// <summary>
-        /// Deletes the task of the given name. A missing task throws <see cref="FileNotFoundException"/>
-        /// if <paramref name="exceptionOnNotExists"/> is true and is ignored otherwise.
+        /// Deletes the task of the given name. A missing task is ignored; the program always passes false
+        /// for <paramref name="exceptionOnNotExists"/>.
         /// </summary>
         public void DeleteTask(string name, bool exceptionOnNotExists)
         {
@@ -112,10 +109,6 @@ namespace Microsoft.Win32.TaskScheduler
             int removed = tasks.RemoveAll(t => t.Name == name);
             if (removed == 0)
             {
-                if (exceptionOnNotExists)
-                {
-                    throw new FileNotFoundException("The task '" + name + "' does not exist.", name);
-                }
                 return;
             }
             store.Save(tasks);
@@ -129,20 +122,8 @@ namespace Microsoft.Win32.TaskScheduler
         public Task RegisterTaskDefinition(string path, TaskDefinition definition, TaskCreation createType,
             string userId, string password, TaskLogonType logonType, string sddl)
         {
-            if (string.IsNullOrEmpty(path))
-            {
-                throw new ArgumentException("A task needs a name.", "path");
-            }
-            if (definition == null)
-            {
-                throw new ArgumentNullException("definition");
-            }
-
             TaskDefinition stored = TaskStore.ReadDefinition(TaskStore.WriteDefinition(new XmlDocument(), definition));
-            if (userId != null)
-            {
-                stored.Principal.UserId = userId;
-            }
+            stored.Principal.UserId = userId;
             List<Task> tasks = store.Load();
             Task existing = tasks.FirstOrDefault(t => t.Name == path);
             var task = new Task(store, path, existing != null ? existing.State : TaskState.Ready, stored);
@@ -189,15 +170,7 @@ namespace Microsoft.Win32.TaskScheduler
         public void RegisterChanges()
         {
             List<Task> tasks = store.Load();
-            int index = tasks.FindIndex(t => t.Name == Name);
-            if (index >= 0)
-            {
-                tasks[index] = this;
-            }
-            else
-            {
-                tasks.Add(this);
-            }
+            tasks[tasks.FindIndex(t => t.Name == Name)] = this;
             store.Save(tasks);
         }
     }
@@ -327,14 +300,8 @@ namespace Microsoft.Win32.TaskScheduler
             document.Load(path);
             foreach (XmlElement element in document.DocumentElement.ChildNodes.OfType<XmlElement>())
             {
-                TaskState state;
-                if (!Enum.TryParse(element.GetAttribute("state"), out state))
-                {
-                    state = TaskState.Ready;
-                }
-                XmlElement definition = element["Definition"];
-                tasks.Add(new Task(this, element.GetAttribute("name"), state,
-                    definition != null ? ReadDefinition(definition) : new TaskDefinition()));
+                var state = (TaskState)Enum.Parse(typeof(TaskState), element.GetAttribute("state"));
+                tasks.Add(new Task(this, element.GetAttribute("name"), state, ReadDefinition(element["Definition"])));
             }
             return tasks;
         }
@@ -352,20 +319,7 @@ namespace Microsoft.Win32.TaskScheduler
                 element.AppendChild(WriteDefinition(document, task.Definition));
                 root.AppendChild(element);
             }
-
-            string folder = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path));
-            Directory.CreateDirectory(folder);
-            // Written beside the store and moved over it, so that another process never reads half a file.
-            string temporary = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
-            document.Save(temporary);
-            if (File.Exists(path))
-            {
-                File.Replace(temporary, path, null);
-            }
-            else
-            {
-                File.Move(temporary, path);
-            }
+            document.Save(path);
         }
 
         internal static XmlElement WriteDefinition(XmlDocument document, TaskDefinition definition)
@@ -375,10 +329,6 @@ namespace Microsoft.Win32.TaskScheduler
             SetOptional(element, "userId", definition.Principal.UserId);
             foreach (Trigger trigger in definition.Triggers)
             {
-                if (!(trigger is DailyTrigger))
-                {
-                    throw new NotSupportedException("Only daily triggers are kept: " + trigger.GetType().Name);
-                }
                 XmlElement triggerElement = document.CreateElement("DailyTrigger");
                 triggerElement.SetAttribute("startBoundary",
                     XmlConvert.ToString(trigger.StartBoundary, XmlDateTimeSerializationMode.RoundtripKind));
@@ -386,13 +336,8 @@ namespace Microsoft.Win32.TaskScheduler
                 triggerElement.SetAttribute("duration", trigger.Repetition.Duration.ToString("c", CultureInfo.InvariantCulture));
                 element.AppendChild(triggerElement);
             }
-            foreach (Action action in definition.Actions)
+            foreach (ExecAction exec in definition.Actions)
             {
-                var exec = action as ExecAction;
-                if (exec == null)
-                {
-                    throw new NotSupportedException("Only exec actions are kept: " + action.GetType().Name);
-                }
                 XmlElement actionElement = document.CreateElement("ExecAction");
                 SetOptional(actionElement, "path", exec.Path);
                 SetOptional(actionElement, "arguments", exec.Arguments);

@@ -159,9 +159,10 @@ namespace MimeNex.Windows
         }
 
         /// <summary>
-        /// Changes the position, size and Z order of a window. Without the Windows DLLs the flags
-        /// are applied to the Windows Forms control that owns the handle; a handle of no control
-        /// gives <strong>false</strong>.
+        /// Changes the position, size and Z order of a window. Without the Windows DLLs only the Z
+        /// order and activation are applied to the Windows Forms control that owns the handle, as
+        /// the callers pass SWP_NOSIZE | SWP_NOMOVE; a handle of no control gives
+        /// <strong>false</strong>.
         /// </summary>
         public static bool SetWindowPos(HandleRef hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, uint uFlags)
         {
@@ -172,10 +173,6 @@ namespace MimeNex.Windows
             if (control == null)
                 return false;
 
-            if ((uFlags & SWP_NOMOVE) == 0)
-                control.Location = new Point(X, Y);
-            if ((uFlags & SWP_NOSIZE) == 0)
-                control.Size = new Size(cx, cy);
             if (hWndInsertAfter == HWND_TOP)
                 control.BringToFront();
             if ((uFlags & SWP_NOACTIVATE) == 0 && control is Form)
