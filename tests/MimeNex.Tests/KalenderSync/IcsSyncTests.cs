@@ -36,7 +36,7 @@ namespace MimeNex.Tests.KalenderSync
                 DateTime.Today.AddDays(dayOffset), from, to, summary, patientId, patientId != 0 ? "B" : "T", therapistId);
         }
 
-        private static List<ICalendarEvent> ReadEvents(string path)
+        internal static List<ICalendarEvent> ReadEvents(string path)
         {
             using (var reader = new ICalendarReader(File.OpenRead(path)))
             {

@@ -6,7 +6,6 @@ using System.Security.Principal;
 using System.Windows.Forms;
 using MimeNex.Configuration;
 using MimeNex.KalenderSync;
-using MimeNex.Scheduling.ICalendar;
 using MimeNex.Tests.Support;
 using MimeNex.Tests.Windows;
 using MimeNex.Windows.Forms;
@@ -167,7 +166,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
             Assert.Equal("Die Synchronisierung folgender Kalenderanbindungen ist fehlgeschlagen:\r\nKeller, Jonas (" + IcsName + ")", box.Text);
             Assert.Equal("Error", box.Kind);
             // The other link was still synced.
-            Assert.Equal(new[] { "Huber, Maria" }, Summaries(annaPath));
+            Assert.Equal(new[] { "Huber, Maria" }, IcsSyncTests.ReadEvents(annaPath).Select(x => x.Summary));
 
             // With the failing link disabled, the sync succeeds.
             Select(1);
@@ -364,14 +363,6 @@ namespace MimeNex.Tests.KalenderSync.Windows
         private static long AppointmentCount(int therapistId)
         {
             return (long)Host.Execute("SELECT count(*) FROM behandlungstermin WHERE therapeut = @p0", therapistId);
-        }
-
-        private static string[] Summaries(string path)
-        {
-            using (var reader = new ICalendarReader(File.OpenRead(path)))
-            {
-                return reader.Read().GetEvents().Select(x => x.Summary).OrderBy(x => x).ToArray();
-            }
         }
     }
 }

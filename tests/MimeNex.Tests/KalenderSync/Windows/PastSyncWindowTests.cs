@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using MimeNex.KalenderSync;
-using MimeNex.Scheduling.ICalendar;
 using MimeNex.Tests.Support;
 using MimeNex.Tests.Windows;
 using Xunit;
@@ -64,7 +63,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
             Assert.Equal("Die Synchronisierung wurde erfolgreich abgeschlossen.", box.Text);
             // Only the chosen link is synced. The trial cuts every period to the last 7 days, so
             // the appointment 20 days ago stays out.
-            Assert.Equal(new[] { "Huber, Maria" }, Summaries(jonas.Address));
+            Assert.Equal(new[] { "Huber, Maria" }, IcsSyncTests.ReadEvents(jonas.Address).Select(x => x.Summary));
             Assert.False(File.Exists(anna.Address));
             // A past sync leaves the state of the regular sync alone.
             Assert.False(File.Exists(Path.Combine(databaseDirectory, "KalenderSync2-" + jonas.Id + ".dat")));
@@ -113,14 +112,6 @@ namespace MimeNex.Tests.KalenderSync.Windows
         private T Get<T>(string name) where T : Control
         {
             return WindowDriver.Find<T>(window, name);
-        }
-
-        private static string[] Summaries(string path)
-        {
-            using (var reader = new ICalendarReader(File.OpenRead(path)))
-            {
-                return reader.Read().GetEvents().Select(x => x.Summary).OrderBy(x => x).ToArray();
-            }
         }
     }
 }
