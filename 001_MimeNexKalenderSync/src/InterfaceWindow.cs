@@ -66,16 +66,8 @@ namespace MimeNex.KalenderSync
 
         private void BindControls()
         {
-            Dictionary<InterfaceType, string> interfaceTypes = new Dictionary<InterfaceType, string>()
-            {
-                { InterfaceType.GoogleCalDav, "Google Kalender" },
-                { InterfaceType.TerminlandCalDav, "Terminland" },
-                { InterfaceType.CalDav, "CalDAV-Server" },
-                { InterfaceType.Ics, "iCalendar-Datei (*.ics)" }
-            };
-
             string typeName;
-            this.Text = interfaceTypes.TryGetValue(this.interfaceConfig.Type, out typeName) ? typeName : "Kalenderanbindung";
+            this.Text = MainWindow.InterfaceTypes.TryGetValue(this.interfaceConfig.Type, out typeName) ? typeName : "Kalenderanbindung";
 
             Dictionary<InterfaceMode, string> modes = new Dictionary<InterfaceMode, string>()
             {

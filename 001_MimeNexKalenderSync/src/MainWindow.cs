@@ -50,11 +50,21 @@ namespace MimeNex.KalenderSync
         private ExButton syncButton;
         private ExButton toggleButton;
 
+        /// <summary>
+        /// The names of the link types, as the windows that list links show them.
+        /// </summary>
+        internal static readonly Dictionary<InterfaceType, string> InterfaceTypes = new Dictionary<InterfaceType, string>()
+        {
+            { InterfaceType.GoogleCalDav, "Google Kalender" },
+            { InterfaceType.TerminlandCalDav, "Terminland" },
+            { InterfaceType.CalDav, "CalDAV-Server" },
+            { InterfaceType.Ics, "iCalendar-Datei (*.ics)" }
+        };
+
         public MainWindow()
         {
             this.license = License.Instance;
             this.config = Config.Instance;
-            this.interfaceConfigs = new Dictionary<InterfaceConfig, string>();
             this.currentUserName = WindowsIdentity.GetCurrent().Name;
             // Mono has no SID for the login; the login name is the per-user value there.
             try { this.currentUserSid = WindowsIdentity.GetCurrent().User.Value; }
@@ -101,18 +111,24 @@ namespace MimeNex.KalenderSync
             this.therapistComboBox.BindSource(therapists);
             this.therapistComboBox.SelectedValue = 0;
 
-            Dictionary<InterfaceType, string> interfaceTypes = new Dictionary<InterfaceType, string>()
-            {
-                { InterfaceType.GoogleCalDav, "Google Kalender" },
-                { InterfaceType.TerminlandCalDav, "Terminland" },
-                { InterfaceType.CalDav, "CalDAV-Server" },
-                { InterfaceType.Ics, "iCalendar-Datei (*.ics)" }
-            };
-
-            this.interfaceComboBox.BindSource(interfaceTypes);
+            this.interfaceComboBox.BindSource(MainWindow.InterfaceTypes);
             this.interfaceComboBox.SelectedValue = InterfaceType.GoogleCalDav;
 
-            foreach (InterfaceConfig interfaceConfig in this.config.InterfaceConfigs.OrderBy(x => x.TherapistId))
+            this.interfaceConfigs = MainWindow.NameInterfaceConfigs(this.config, therapists);
+            this.interfacesListBox.BindSource(this.interfaceConfigs);
+
+            // With nothing selected yet, the edit, delete and toggle buttons start out disabled.
+            this.selectionGroupBox.Enabled = this.interfacesListBox.SelectedIndex != -1;
+        }
+
+        /// <summary>
+        /// Names each link by its therapist and type, ordered by therapist.
+        /// </summary>
+        internal static Dictionary<InterfaceConfig, string> NameInterfaceConfigs(Config config, Dictionary<int, string> therapists)
+        {
+            Dictionary<InterfaceConfig, string> interfaceConfigs = new Dictionary<InterfaceConfig, string>();
+
+            foreach (InterfaceConfig interfaceConfig in config.InterfaceConfigs.OrderBy(x => x.TherapistId))
             {
                 string therapistName;
                 // A link whose therapist no longer exists is still listed, with a placeholder
@@ -129,14 +145,11 @@ namespace MimeNex.KalenderSync
                     therapistName = "[Deaktiviert] " + therapistName;
                 }
 
-                // The indexer throws for a type that has no entry in interfaceTypes above.
-                this.interfaceConfigs.Add(interfaceConfig, $"{therapistName} ({interfaceTypes[interfaceConfig.Type]})");
+                // The indexer throws for a type that has no entry in InterfaceTypes.
+                interfaceConfigs.Add(interfaceConfig, $"{therapistName} ({MainWindow.InterfaceTypes[interfaceConfig.Type]})");
             }
 
-            this.interfacesListBox.BindSource(this.interfaceConfigs);
-
-            // With nothing selected yet, the edit, delete and toggle buttons start out disabled.
-            this.selectionGroupBox.Enabled = this.interfacesListBox.SelectedIndex != -1;
+            return interfaceConfigs;
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)

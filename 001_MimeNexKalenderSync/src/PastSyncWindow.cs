@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace MimeNex.KalenderSync
@@ -44,38 +43,8 @@ namespace MimeNex.KalenderSync
             Dictionary<int, string> therapists = HeilpraxisLife.LoadTherapists();
             therapists.Add(0, "Kein Therapeut");
 
-            Dictionary<InterfaceType, string> interfaceTypes = new Dictionary<InterfaceType, string>()
-            {
-                { InterfaceType.GoogleCalDav, "Google Kalender" },
-                { InterfaceType.TerminlandCalDav, "Terminland" },
-                { InterfaceType.CalDav, "CalDAV-Server" },
-                { InterfaceType.Ics, "iCalendar-Datei (*.ics)" }
-            };
-
             // The links are named as in the main window.
-            Dictionary<InterfaceConfig, string> interfaceConfigs = new Dictionary<InterfaceConfig, string>();
-            foreach (InterfaceConfig interfaceConfig in this.config.InterfaceConfigs.OrderBy(x => x.TherapistId))
-            {
-                string therapistName;
-                if (!therapists.TryGetValue(interfaceConfig.TherapistId, out therapistName))
-                {
-                    therapistName = "Gelöschter Therapeut";
-                }
-
-                if (!interfaceConfig.Enabled)
-                {
-                    therapistName = "[Deaktiviert] " + therapistName;
-                }
-
-                string typeName;
-                if (!interfaceTypes.TryGetValue(interfaceConfig.Type, out typeName))
-                {
-                    typeName = interfaceConfig.Type.ToString();
-                }
-
-                interfaceConfigs.Add(interfaceConfig, $"{therapistName} ({typeName})");
-            }
-
+            Dictionary<InterfaceConfig, string> interfaceConfigs = MainWindow.NameInterfaceConfigs(this.config, therapists);
             this.interfaceComboBox.BindSource(interfaceConfigs);
             this.syncButton.Enabled = interfaceConfigs.Count != 0;
 
