@@ -60,18 +60,19 @@ namespace MimeNex.Tests.KalenderSync
             google.SetPassword("oauth-token");
             var broken = IcsSyncTests.Link(0, InterfaceType.CalDav, Host.CalDavPrincipal + "missing/");
             Config.Instance.InterfaceConfigs = new List<InterfaceConfig> { calDav, terminland, google, broken };
-            var annaTreatment = IcsSyncTests.AddAppointment(1, 0, "08:00", "09:00", "Akupunktur", 1);
-            var jonasTreatment = IcsSyncTests.AddAppointment(2, 0, "09:00", "10:00", "Massage", 2);
+            // Anna's and Jonas's appointments of today and the past week come from the seed.
+            var annaTreatment = (int)Host.Execute("SELECT id FROM behandlungstermin WHERE kurzbeschreibung = 'Erstanamnese'");
+            var jonasTreatment = (int)Host.Execute("SELECT id FROM behandlungstermin WHERE therapeut = 2 AND kurzbeschreibung = 'Homöopathie'");
             var sophieTreatment = IcsSyncTests.AddAppointment(3, -1, "11:00", "12:00", "Homöopathie", 3);
 
             SynchronizeExpectingTheBrokenLink();
 
-            Assert.Equal("Huber, Maria", Events(anna).Single().Summary);
-            Assert.Contains("Geburtsdatum: 03.11.1968", Events(jonas).Single().Description);
+            Assert.Equal(new[] { "Huber, Maria", "Wagner, Peter" }, Events(anna).Select(x => x.Summary).OrderBy(x => x).ToArray());
+            Assert.Contains("Geburtsdatum: 12.04.1975", Events(jonas).Single().Description);
             Assert.Equal("Fischer, Lena", Events(sophie).Single().Summary);
 
             // Added, edited and deleted on the server.
-            Put(anna + "added.ics", "added", "DTSTART:" + today + "T140000\nDTEND:" + today + "T150000\nSUMMARY:Wagner\\, Peter\nDESCRIPTION:Bezeichnung: Kontrolle");
+            Put(anna + "added.ics", "added", "DTSTART:" + today + "T140000\nDTEND:" + today + "T150000\nSUMMARY:Fischer\\, Lena\nDESCRIPTION:Bezeichnung: Kontrolle");
             var jonasEvent = Events(jonas).Single();
             Put(jonas + jonasEvent.Uid + ".ics", jonasEvent.Uid, "DTSTART:" + today + "T100000\nDTEND:" + today + "T110000\nSUMMARY:Wagner\\, Peter\nLAST-MODIFIED:20260101T000000Z");
             // Edited and deleted in the book.
@@ -79,7 +80,7 @@ namespace MimeNex.Tests.KalenderSync
 
             SynchronizeExpectingTheBrokenLink();
 
-            Assert.Equal("Kontrolle", Host.Execute("SELECT kurzbeschreibung FROM behandlungstermin WHERE therapeut = 1 AND uhrzeit = '14:00' AND patient = 2"));
+            Assert.Equal("Kontrolle", Host.Execute("SELECT kurzbeschreibung FROM behandlungstermin WHERE therapeut = 1 AND uhrzeit = '14:00' AND patient = 3"));
             Assert.Equal("10:00", Host.Execute("SELECT uhrzeit FROM behandlungstermin WHERE id = @p0", jonasTreatment));
             Assert.Contains("Bezeichnung: Nachsorge", Events(sophie).Single().Description);
 
@@ -91,7 +92,7 @@ namespace MimeNex.Tests.KalenderSync
 
             SynchronizeExpectingTheBrokenLink();
 
-            Assert.Equal(new[] { "Wagner, Peter" }, Events(anna).Select(x => x.Summary).ToArray());
+            Assert.Equal(new[] { "Fischer, Lena", "Wagner, Peter" }, Events(anna).Select(x => x.Summary).OrderBy(x => x).ToArray());
             Assert.Equal(0L, Host.Execute("SELECT count(*) FROM behandlungstermin WHERE id = @p0", jonasTreatment));
         }
 

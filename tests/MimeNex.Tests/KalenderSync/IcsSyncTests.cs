@@ -63,19 +63,19 @@ namespace MimeNex.Tests.KalenderSync
         {
             var path = Path.Combine(databaseDirectory, "anna.ics");
             Config.Instance.InterfaceConfigs = new List<InterfaceConfig> { Link(1, InterfaceType.Ics, path) };
-            var treatment = AddAppointment(1, 0, "08:00", "09:00", "Akupunktur", 1);
+            // The seed gives Anna a treatment today, one three days ago and a meeting in two days.
+            var treatment = (int)Host.Execute("SELECT id FROM behandlungstermin WHERE kurzbeschreibung = 'Erstanamnese'");
             var meeting = AddAppointment(1, -2, "12:00", "13:00", "Besprechung", 0);
-            AddAppointment(1, 5, "10:00", "11:00", "Später", 2);
 
             AppLauncher.Run(new[] { "synchronize" });
 
             // Exported with the field patterns; without a licence only the trial window is synced.
             var events = ReadEvents(path);
-            Assert.Equal(2, events.Count);
+            Assert.Equal(3, events.Count);
             var treatmentEvent = events.Single(x => x.Summary == "Huber, Maria");
-            Assert.Contains("Bezeichnung: Akupunktur", treatmentEvent.Description);
+            Assert.Contains("Bezeichnung: Erstanamnese", treatmentEvent.Description);
             Assert.Contains("Geburtsdatum: 12.04.1975", treatmentEvent.Description);
-            Assert.Equal(DateTime.Today.AddHours(8), treatmentEvent.GetPeriod().ToLocalPeriod().Start);
+            Assert.Equal(DateTime.Today.AddHours(9), treatmentEvent.GetPeriod().ToLocalPeriod().Start);
             Assert.Contains(events, x => x.Summary == "Besprechung");
 
             // An event added to the file becomes an appointment, its patient found by name.
@@ -84,7 +84,7 @@ namespace MimeNex.Tests.KalenderSync
                 Uid = "added-in-file",
                 Start = new DateTimePeriod(DateTime.Today.AddHours(15), true),
                 End = new DateTimePeriod(DateTime.Today.AddHours(16), true),
-                Summary = "Wagner, Peter",
+                Summary = "Fischer, Lena",
                 Description = "Bezeichnung: Massage",
                 LastModified = DateTime.Now,
             }));
@@ -100,7 +100,7 @@ namespace MimeNex.Tests.KalenderSync
 
             AppLauncher.Run(new[] { "synchronize" });
 
-            Assert.Equal("Massage", Host.Execute("SELECT kurzbeschreibung FROM behandlungstermin WHERE therapeut = 1 AND patient = 2 AND uhrzeit = '15:00'"));
+            Assert.Equal("Massage", Host.Execute("SELECT kurzbeschreibung FROM behandlungstermin WHERE therapeut = 1 AND patient = 3 AND uhrzeit = '15:00'"));
             Assert.Equal("10:00-11:00", Host.Execute("SELECT uhrzeit || '-' || uhrzeit2 FROM behandlungstermin WHERE id = @p0", treatment));
             Assert.Contains(ReadEvents(path), x => x.Summary == "Teamsitzung");
 
@@ -110,7 +110,7 @@ namespace MimeNex.Tests.KalenderSync
 
             AppLauncher.Run(new[] { "synchronize" });
 
-            Assert.Equal(new[] { "Wagner, Peter" }, ReadEvents(path).Select(x => x.Summary).ToArray());
+            Assert.Equal(new[] { "Fischer, Lena", "Wagner, Peter" }, ReadEvents(path).Select(x => x.Summary).OrderBy(x => x).ToArray());
             Assert.Equal(0L, Host.Execute("SELECT count(*) FROM behandlungstermin WHERE id = @p0", treatment));
         }
 
@@ -123,13 +123,11 @@ namespace MimeNex.Tests.KalenderSync
                 Link(2, InterfaceType.Ics, Path.Combine(databaseDirectory, "missing", "jonas.ics")),
                 Link(1, InterfaceType.Ics, path),
             };
-            AddAppointment(2, 0, "08:00", "09:00", "Akupunktur", 1);
-            AddAppointment(1, 0, "09:00", "10:00", "Folgetermin", 3);
 
             var exception = Assert.Throws<SynchronizationException>(() => AppLauncher.Synchronize());
 
             Assert.Equal(new[] { "Keller, Jonas (iCalendar-Datei (*.ics))" }, exception.FailedInterfaces.ToArray());
-            Assert.Equal("Fischer, Lena", ReadEvents(path).Single().Summary);
+            Assert.Equal(new[] { "Huber, Maria", "Wagner, Peter" }, ReadEvents(path).Select(x => x.Summary).OrderBy(x => x).ToArray());
             Assert.Contains("The synchronization failed. (therapist ID: 2)", File.ReadAllText(Log.FilePath));
         }
 

@@ -158,7 +158,6 @@ namespace MimeNex.Tests.KalenderSync.Windows
                 IcsSyncTests.Link(1, InterfaceType.Ics, annaPath),
                 IcsSyncTests.Link(2, InterfaceType.Ics, Path.Combine(databaseDirectory, "missing", "jonas.ics")),
             };
-            IcsSyncTests.AddAppointment(1, 0, "08:00", "09:00", "Akupunktur", 1);
             Open();
 
             WindowDriver.Click(Get<Button>("syncButton"));
@@ -166,7 +165,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
             Assert.Equal("Die Synchronisierung folgender Kalenderanbindungen ist fehlgeschlagen:\r\nKeller, Jonas (" + IcsName + ")", box.Text);
             Assert.Equal("Error", box.Kind);
             // The other link was still synced.
-            Assert.Equal(new[] { "Huber, Maria" }, IcsSyncTests.ReadEvents(annaPath).Select(x => x.Summary));
+            Assert.Equal(new[] { "Huber, Maria", "Wagner, Peter" }, IcsSyncTests.ReadEvents(annaPath).Select(x => x.Summary).OrderBy(x => x));
 
             // With the failing link disabled, the sync succeeds.
             Select(1);

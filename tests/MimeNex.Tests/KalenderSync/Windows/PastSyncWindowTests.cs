@@ -41,9 +41,7 @@ namespace MimeNex.Tests.KalenderSync.Windows
         [Fact]
         public void SyncsOnlyTheChosenLinkWithinTheTrialLimitAndKeepsItsSyncState()
         {
-            IcsSyncTests.AddAppointment(2, -3, "10:00", "11:00", "Akupunktur", 1);
             IcsSyncTests.AddAppointment(2, -20, "10:00", "11:00", "Massage", 2);
-            IcsSyncTests.AddAppointment(1, -3, "12:00", "13:00", "Folgetermin", 3);
             Open();
 
             Assert.Equal(new[] { "Berger, Anna (iCalendar-Datei (*.ics))", "Keller, Jonas (iCalendar-Datei (*.ics))", "Wolf, Sophie (iCalendar-Datei (*.ics))" },
