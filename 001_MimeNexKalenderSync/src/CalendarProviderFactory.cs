@@ -9,11 +9,6 @@ namespace MimeNex.KalenderSync
 	{
 		public static CalendarProvider Create(InterfaceConfig interfaceConfig)
 		{
-			if (interfaceConfig.Type == InterfaceType.CalDav)
-			{
-				Security.CertificateBypass.AddHost(new Uri(interfaceConfig.Address).Host);
-			}
-
 			CalendarProvider provider;
 			switch (interfaceConfig.Type)
 			{

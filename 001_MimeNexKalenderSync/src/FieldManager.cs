@@ -42,9 +42,10 @@ namespace MimeNex.KalenderSync
 					line = line.Trim();
 					if (line == string.Empty)
 						continue;
-					else if (UnknownPatientIdFieldPattern.FindValues(line, valuesByPlaceholder))
-						continue;
+					// The name line is tried first, because the number pattern matches it too.
 					else if (UnknownPatientNameFieldPattern.FindValues(line, valuesByPlaceholder))
+						continue;
+					else if (UnknownPatientIdFieldPattern.FindValues(line, valuesByPlaceholder))
 						continue;
 					else
 						descriptionLines.Add(line);

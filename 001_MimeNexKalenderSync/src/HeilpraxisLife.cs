@@ -61,9 +61,9 @@ namespace MimeNex.KalenderSync
 			var iniFilePath = Path.Combine(configDir, IniFileName);
 
 			var ini = new IniFile(iniFilePath);
-			string dataSource = ini.GetString("Connection", "DataSource", "");
+			string dataSource = ini.GetString("Connection", "DataSource", "heilpraxisLIFE.mdb");
 			if (!Path.IsPathRooted(dataSource))
-				return configDir;
+				dataSource = Path.Combine(configDir, dataSource);
 			return Path.GetDirectoryName(dataSource);
 		}
 

@@ -58,6 +58,8 @@ namespace MimeNex.KalenderSync
         public void Synchronize(DateTimePeriod limitPeriod, bool withoutGlobalState = false)
         {
             bool success = true;
+            // Load may narrow the mode for this run; the next run starts from the configured one.
+            var interfaceMode = this.interfaceMode;
 
             try
             {
@@ -94,18 +96,19 @@ namespace MimeNex.KalenderSync
 
                 if (!withoutGlobalState)
                     UpdateSyncedRemoteIds(limitPeriod, success);
-            }
 
-            // Clean-up
-            this.appointmentsForStateUpdatesByRemoteId.Clear();
-            this.appointmentsWithoutUpdatesByRemoteId.Clear();
-            this.appointmentsForRemoteUpdatesByRemoteId.Clear();
-            this.appointmentsForLocalUpdatesByRemoteId.Clear();
-            this.appointmentsWithRemovedRemoteIdByRemoteId.Clear();
-            this.recurrenceIdsWithRemovedAppointmentByRemoteId.Clear();
-            this.appointmentsWithoutRemoteIds.Clear();
-            this.remoteIdsWithoutAppointments.Clear();
-            this.remoteStatesByRemoteId.Clear();
+                // Clean-up, also after a failed run, so the next run starts from empty work lists
+                this.interfaceMode = interfaceMode;
+                this.appointmentsForStateUpdatesByRemoteId.Clear();
+                this.appointmentsWithoutUpdatesByRemoteId.Clear();
+                this.appointmentsForRemoteUpdatesByRemoteId.Clear();
+                this.appointmentsForLocalUpdatesByRemoteId.Clear();
+                this.appointmentsWithRemovedRemoteIdByRemoteId.Clear();
+                this.recurrenceIdsWithRemovedAppointmentByRemoteId.Clear();
+                this.appointmentsWithoutRemoteIds.Clear();
+                this.remoteIdsWithoutAppointments.Clear();
+                this.remoteStatesByRemoteId.Clear();
+            }
         }
 
         /// <summary>

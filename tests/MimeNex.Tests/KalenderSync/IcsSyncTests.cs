@@ -115,6 +115,33 @@ namespace MimeNex.Tests.KalenderSync
         }
 
         [Fact]
+        public void UnknownPatientKeepsItsNameWhenTheAppointmentGoesBack()
+        {
+            var path = Path.Combine(databaseDirectory, "anna.ics");
+            var link = Link(1, InterfaceType.Ics, path);
+            AppLauncher.Synchronize(link);
+            ChangeFile(path, calendar => calendar.AddEvent(new ICalendarEvent
+            {
+                Uid = "unknown-patient",
+                Start = new DateTimePeriod(DateTime.Today.AddHours(15), true),
+                End = new DateTimePeriod(DateTime.Today.AddHours(16), true),
+                Summary = "Neu, Hans",
+                Description = "Bezeichnung: Massage",
+                LastModified = DateTime.Now,
+            }));
+            AppLauncher.Synchronize(link);
+            var appointment = (int)Host.Execute("SELECT id FROM behandlungstermin WHERE bemerkung = 'Unbestimmter Patient: Neu, Hans'");
+
+            // A local change sends the appointment back with the name from its note.
+            Host.Execute("UPDATE behandlungstermin SET uhrzeit = '16:00', uhrzeit2 = '17:00' WHERE id = @p0", appointment);
+            AppLauncher.Synchronize(link);
+
+            var sent = ReadEvents(path).Single(x => x.Uid == "unknown-patient");
+            Assert.Equal("Neu, Hans", sent.Summary);
+            Assert.Equal("Bezeichnung: Massage", sent.Description);
+        }
+
+        [Fact]
         public void FailingLinkIsReportedWhileTheOthersStillSync()
         {
             var path = Path.Combine(databaseDirectory, "anna.ics");
