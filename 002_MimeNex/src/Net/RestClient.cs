@@ -181,6 +181,10 @@ namespace MimeNex.Net
 			{
 				url = _rootUrl.TrimEnd('/') + url;
 			}
+			// The previous response's status and headers are dropped first, so a failure without
+			// a response leaves none of them behind.
+			this.ResponseCode = 0;
+			_responseHeaders.Clear();
 			var request = (HttpWebRequest)HttpWebRequest.Create(url);
 			// Redirects are not followed, so a 3xx status shows up in ResponseCode and the send
 			// methods return null.
@@ -219,9 +223,6 @@ namespace MimeNex.Net
 			{
 				using (var response = (HttpWebResponse)request.GetResponse())
 				{
-					// Headers are cleared only on success, so after a failure GetResponseHeader
-					// still returns the previous response's headers.
-					_responseHeaders.Clear();
 					foreach (var key in response.Headers.AllKeys)
 					{
 						_responseHeaders[key] = response.Headers[key];
@@ -253,8 +254,8 @@ namespace MimeNex.Net
 					}
 				}
 			}
-			// On failure the status code stays as the previous value when the exception carries no
-			// HTTP response, such as a timeout.
+			// On failure the status code stays 0 when the exception carries no HTTP response, such
+			// as a timeout.
 			return new byte[0];
 		}
 	}

@@ -1,7 +1,11 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using MimeNex.Net;
 using Xunit;
 
@@ -59,6 +63,40 @@ namespace MimeNex.Tests.Core
                 {
                     Assert.Throws<System.FormatException>(() => reader.Read());
                 }
+            }
+        }
+
+        [Fact]
+        public void RestClientReportsAFailureWithoutAnswerAfterASuccess()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            // The first request is answered, the second one is dropped without an answer.
+            var server = Task.Run(() =>
+            {
+                foreach (var answer in new[] { "HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok", null })
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    {
+                        var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+                        while (reader.ReadLine().Length != 0) { }
+                        if (answer != null)
+                            client.GetStream().Write(Encoding.ASCII.GetBytes(answer), 0, answer.Length);
+                    }
+                }
+            });
+            try
+            {
+                var restClient = new RestClient("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port, Encoding.UTF8);
+                var parameters = new Dictionary<string, string> { { "a", "1" } };
+
+                Assert.Equal("ok", restClient.SendForm("/token", parameters));
+                Assert.Null(restClient.SendForm("/token", parameters));
+                Assert.Equal(0, restClient.ResponseCode);
+            }
+            finally
+            {
+                listener.Stop();
             }
         }
     }
