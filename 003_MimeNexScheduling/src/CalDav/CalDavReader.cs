@@ -49,8 +49,11 @@ namespace MimeNex.Scheduling.CalDav {
 		public List<CalDavResource> ReadMultistatus() {
 			var resources = new List<CalDavResource>();
 			var resource = null as CalDavResource;
+			var skipped = false;
 
-			while (xmlReader.Read()) {
+			// After a skip the reader already stands on the next node, which is not read past.
+			while (skipped || xmlReader.Read()) {
+				skipped = false;
 				if (xmlReader.IsStartElement()) {
 				  var name = xmlReader.LocalName;
 					switch (name) {
@@ -82,6 +85,7 @@ namespace MimeNex.Scheduling.CalDav {
 					default:
 						// Skips unknown elements with their contents, such as responsedescription.
 						xmlReader.Skip();
+						skipped = true;
 						break;
 					}
 				}

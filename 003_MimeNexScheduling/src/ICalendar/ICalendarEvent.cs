@@ -164,6 +164,13 @@ namespace MimeNex.Scheduling.ICalendar
             }
             set
             {
+                // A null end removes DTEND and leaves any duration, as the getter reads it.
+                if (value == null)
+                {
+                    Component.SetPropertyValue("DTEND", null);
+                    return;
+                }
+
                 // DTEND and DURATION are kept mutually exclusive: setting an end clears any
                 // duration, and setting a duration clears any end.
                 SetDateTime("DTEND", value.Start, value.HasTime);

@@ -62,5 +62,22 @@ namespace MimeNex.Tests.Scheduling
             Assert.Empty(client.GetCalendarETags(start.Date, start.Date.AddDays(1)));
             Assert.NotEqual(updatedCTag, client.GetCTag());
         }
+
+        [Fact]
+        public void MultistatusReadsOnAfterAnUnknownElement()
+        {
+            const string Multistatus = "<d:multistatus xmlns:d=\"DAV:\">"
+                + "<d:response><d:href>/a.ics</d:href><d:propstat><d:prop><d:getetag>\"1\"</d:getetag></d:prop></d:propstat></d:response>"
+                + "<d:responsedescription>Teilweise</d:responsedescription>"
+                + "<d:response><d:href>/b.ics</d:href><d:propstat><d:prop><d:getetag>\"2\"</d:getetag></d:prop></d:propstat></d:response>"
+                + "</d:multistatus>";
+
+            using (var reader = new CalDavReader(Multistatus))
+            {
+                var resources = reader.ReadMultistatus();
+                Assert.Equal(new[] { "/a.ics", "/b.ics" }, resources.Select(x => x.Path));
+                Assert.Equal("\"2\"", resources[1].GetPropery("getetag"));
+            }
+        }
     }
 }

@@ -140,6 +140,12 @@ namespace MimeNex.Tests.Scheduling
 
             AssertSameComponent(calendar.Component, reread.Component);
             Assert.Equal(Description, reread.GetEvents().ElementAt(2).Description);
+
+            // The null end of an event with a duration only is copied as no end.
+            var copy = new ICalendarEvent { Start = events[0].Start, Duration = TimeSpan.FromMinutes(30) };
+            copy.End = new ICalendarEvent { Start = events[0].Start, Duration = TimeSpan.FromMinutes(30) }.End;
+            Assert.Null(copy.End);
+            Assert.Equal(TimeSpan.FromMinutes(30), copy.GetPeriod().Duration);
         }
 
         private static void AssertSameComponent(ICalendarComponent expected, ICalendarComponent actual)
