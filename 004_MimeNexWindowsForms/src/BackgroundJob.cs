@@ -270,20 +270,23 @@ namespace MimeNex.Windows.Forms {
 
     private void BackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
 
-      // Exceptions escaping the job, from Run with Action or from RunWithResult, arrive here and
-      // are rethrown wrapped on the thread raising the completion event. Neither callback runs in
-      // that case.
-      if (e.Error != null)
-        throw new Exception("The background job threw an exception.", e.Error);
+      try {
+        // Exceptions escaping the job, from Run with Action or from RunWithResult, arrive here and
+        // are rethrown wrapped on the thread raising the completion event. Neither callback runs in
+        // that case.
+        if (e.Error != null)
+          throw new Exception("The background job threw an exception.", e.Error);
 
-      if (!e.Cancelled) {
-        JobContext jobContext = (JobContext)e.Result;
-        jobContext.Callback(jobContext.Result);
+        if (!e.Cancelled) {
+          JobContext jobContext = (JobContext)e.Result;
+          jobContext.Callback(jobContext.Result);
+        }
+      } finally {
+        // Detaching here, also when the job threw, keeps handlers from piling up on the owner form
+        // across successive runs.
+        progressOverlay.Owner.FormClosing -= Owner_FormClosing;
+        progressOverlay.Hide();
       }
-
-      // Detaching here keeps handlers from piling up on the owner form across successive runs.
-      progressOverlay.Owner.FormClosing -= Owner_FormClosing;
-      progressOverlay.Hide();
     }
 
     private void Owner_FormClosing(object sender, FormClosingEventArgs e) {

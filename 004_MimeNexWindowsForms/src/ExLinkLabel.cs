@@ -127,9 +127,8 @@ namespace MimeNex.Windows.Forms
         }
 
         /// <summary>
-        /// Uses Visited as a hover flag. Moving straight from one link to another sets the new link
-        /// visited without clearing the old one, which is cleared only when the pointer is over no
-        /// link.
+        /// Uses Visited as a hover flag. Moving straight from one link to another clears the old
+        /// link and sets the new one.
         /// </summary>
         private void SetHighlightedLink(LinkLabel.Link link)
         {
@@ -137,6 +136,8 @@ namespace MimeNex.Windows.Forms
             {
                 if (link != highlightedLink)
                 {
+                    if (highlightedLink != null)
+                        highlightedLink.Visited = false;
                     link.Visited = true;
                     highlightedLink = link;
                 }

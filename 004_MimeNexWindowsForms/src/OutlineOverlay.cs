@@ -47,7 +47,8 @@ namespace MimeNex.Windows.Forms
             }
 
             // The overlay hides when the last outline goes and is shown, linked to the control's
-            // form, when the first one is added.
+            // form, when the first one is added; a control not yet on a form waits for a later
+            // outline.
             if (Visible)
             {
                 if (outlines.Count == 0)
@@ -55,7 +56,7 @@ namespace MimeNex.Windows.Forms
                 else
                     Invalidate();
             }
-            else if (outlines.Count != 0)
+            else if (outlines.Count != 0 && control.FindForm() != null)
             {
                 ShowLink(control.FindForm());
             }

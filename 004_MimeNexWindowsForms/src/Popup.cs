@@ -89,7 +89,8 @@ namespace MimeNex.Windows.Forms
                     baseParams.ClassStyle |= CS_DROPSHADOW;
                 }
                 else baseParams.ClassStyle &= ~CS_DROPSHADOW;
-                baseParams.ExStyle |= WS_EX_NOACTIVATE; // prevent stealing focus when showing without activation
+                if (PreventActivation)
+                    baseParams.ExStyle |= WS_EX_NOACTIVATE; // prevent stealing focus when showing without activation
                 return baseParams;
             }
         }

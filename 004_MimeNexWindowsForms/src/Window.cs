@@ -103,9 +103,10 @@ namespace MimeNex.Windows.Forms
             // A cancel set by an earlier handler is respected and never overridden.
             if (!e.Cancel)
             {
-                // Only shutdown and unspecified closes ask CheckForClosing; user and owner closes
-                // are not routed through it here.
-                if (e.CloseReason == CloseReason.WindowsShutDown ||
+                // User, shutdown and unspecified closes ask CheckForClosing; owner closes are not
+                // routed through it here.
+                if (e.CloseReason == CloseReason.UserClosing ||
+                    e.CloseReason == CloseReason.WindowsShutDown ||
                     e.CloseReason == CloseReason.None)
                 {
                     e.Cancel = !CheckForClosing();
@@ -221,11 +222,10 @@ namespace MimeNex.Windows.Forms
             {
                 // Workaround for the fact that mouse scroll gets directed to the form when it is not focused.
 
-                int screenCoordinates = m.LParam.ToInt32();
-                // Low word of lParam is x, high word is y, both in screen coordinates.
-                // Multi-monitor setups with negative coordinates come out as large positive values
-                // here, because the masks drop the sign.
-                var mousePosition = new Point(screenCoordinates & 0xffff, screenCoordinates >> 16 & 0xffff);
+                int screenCoordinates = unchecked((int)m.LParam.ToInt64());
+                // Low word of lParam is x, high word is y, both in screen coordinates. Each is a
+                // signed 16-bit value, negative on monitors left of or above the primary one.
+                var mousePosition = new Point((short)(screenCoordinates & 0xffff), (short)(screenCoordinates >> 16));
                 // Descends to the innermost control under the pointer, but stops early at a
                 // scrollable control whose vertical scrollbar is showing, so that control gets the
                 // wheel rather than a child that cannot scroll.

@@ -75,6 +75,10 @@ namespace MimeNex.Tests.Windows
                         Assert.Same(failure, reported);
                     }
                 }
+
+                // An exception that escapes a job with a result takes the overlay away too.
+                WindowDriver.Run(() => backgroundJob.RunWithResult<bool>(panel, () => { throw new InvalidOperationException("Verbindung fehlgeschlagen"); }, result => { }));
+                WindowDriver.WaitUntil(() => !backgroundJob.IsRunning && !Application.OpenForms.OfType<ProgressOverlay>().Single().Visible && panel.Enabled, "the overlay is hidden");
             }
             finally
             {

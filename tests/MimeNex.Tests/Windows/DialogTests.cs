@@ -103,9 +103,37 @@ namespace MimeNex.Tests.Windows
             WindowDriver.Run(modalWindow.Dispose);
         }
 
+        [Fact]
+        public void AWindowNotSafeToCloseStaysOpenWhenTheUserClosesIt()
+        {
+            WindowDriver.Run(() =>
+            {
+                using (var window = new UnsavedWindow())
+                {
+                    window.Show();
+                    window.Close();
+                    Assert.True(window.Visible);
+
+                    window.Saved = true;
+                    window.Close();
+                    Assert.True(window.IsDisposed);
+                }
+            });
+        }
+
         private static Dictionary<string, Button> Buttons(Control control)
         {
             return WindowDriver.Descendants(control).OfType<Button>().ToDictionary(button => button.Text);
+        }
+
+        private class UnsavedWindow : Window
+        {
+            public bool Saved;
+
+            protected override bool CheckForClosing()
+            {
+                return Saved;
+            }
         }
 
         private class TestThirdParty : MimeNex.ThirdParty

@@ -68,8 +68,7 @@ namespace MimeNex.Windows
             this.defaultDuration = 500;
             // A resize makes any running animation stale, so all animations on the control are
             // stopped.
-            this.control.Resize += (e, m) =>
-              Cancel();
+            this.control.Resize += this.Control_Resize;
 
             // Each instance calls this once. The matching BufferedPaintUnInit call is in Dispose.
             NativeMethods.BufferedPaintInit();
@@ -128,8 +127,14 @@ namespace MimeNex.Windows
             if (this.disposed)
                 return;
 
-            // Animations on the control are stopped before buffered painting is uninitialised.
-            this.Cancel();
+            // Animations on the control are stopped before buffered painting is uninitialised. The
+            // finalizer leaves the control alone, and a control without a handle has none running.
+            if (disposing)
+            {
+                this.control.Resize -= this.Control_Resize;
+                if (this.control.IsHandleCreated)
+                    this.Cancel();
+            }
 
             NativeMethods.BufferedPaintUnInit();
             this.disposed = true;
@@ -138,11 +143,16 @@ namespace MimeNex.Windows
         #endregion
 
 
-        #region Other methods (3)
+        #region Other methods (4)
 
         private void Cancel()
         {
             NativeMethods.BufferedPaintStopAllAnimations(control.Handle);
+        }
+
+        private void Control_Resize(object sender, EventArgs e)
+        {
+            Cancel();
         }
 
         /// <summary>
