@@ -78,8 +78,13 @@ namespace MimeNex.Tests.Core
                 {
                     using (var client = listener.AcceptTcpClient())
                     {
+                        // The whole request is read first, so the client is done writing it.
                         var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
-                        while (reader.ReadLine().Length != 0) { }
+                        var length = 0;
+                        for (var line = reader.ReadLine(); line.Length != 0; line = reader.ReadLine())
+                            if (line.StartsWith("Content-Length:"))
+                                length = int.Parse(line.Substring(15));
+                        reader.ReadBlock(new char[length], 0, length);
                         if (answer != null)
                             client.GetStream().Write(Encoding.ASCII.GetBytes(answer), 0, answer.Length);
                     }
