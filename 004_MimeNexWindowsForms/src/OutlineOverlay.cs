@@ -56,9 +56,11 @@ namespace MimeNex.Windows.Forms
                 else
                     Invalidate();
             }
-            else if (outlines.Count != 0 && control.FindForm() != null)
+            else if (outlines.Count != 0)
             {
-                ShowLink(control.FindForm());
+                var form = control.FindForm();
+                if (form != null)
+                    ShowLink(form);
             }
         }
 

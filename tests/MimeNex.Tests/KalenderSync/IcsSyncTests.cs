@@ -58,6 +58,22 @@ namespace MimeNex.Tests.KalenderSync
             }
         }
 
+        /// <summary>
+        /// Adds a massage of 15:00 to 16:00 today for the patient named in the summary to the file.
+        /// </summary>
+        private static void AddMassage(string path, string uid, string summary)
+        {
+            ChangeFile(path, calendar => calendar.AddEvent(new ICalendarEvent
+            {
+                Uid = uid,
+                Start = new DateTimePeriod(DateTime.Today.AddHours(15), true),
+                End = new DateTimePeriod(DateTime.Today.AddHours(16), true),
+                Summary = summary,
+                Description = "Bezeichnung: Massage",
+                LastModified = DateTime.Now,
+            }));
+        }
+
         [Fact]
         public void SynchronizeVerbCarriesNewEditedAndDeletedEntriesBothWays()
         {
@@ -79,15 +95,7 @@ namespace MimeNex.Tests.KalenderSync
             Assert.Contains(events, x => x.Summary == "Besprechung");
 
             // An event added to the file becomes an appointment, its patient found by name.
-            ChangeFile(path, calendar => calendar.AddEvent(new ICalendarEvent
-            {
-                Uid = "added-in-file",
-                Start = new DateTimePeriod(DateTime.Today.AddHours(15), true),
-                End = new DateTimePeriod(DateTime.Today.AddHours(16), true),
-                Summary = "Fischer, Lena",
-                Description = "Bezeichnung: Massage",
-                LastModified = DateTime.Now,
-            }));
+            AddMassage(path, "added-in-file", "Fischer, Lena");
             // Edits on both sides: the file moves the treatment, the book renames the meeting.
             ChangeFile(path, calendar =>
             {
@@ -120,15 +128,7 @@ namespace MimeNex.Tests.KalenderSync
             var path = Path.Combine(databaseDirectory, "anna.ics");
             var link = Link(1, InterfaceType.Ics, path);
             AppLauncher.Synchronize(link);
-            ChangeFile(path, calendar => calendar.AddEvent(new ICalendarEvent
-            {
-                Uid = "unknown-patient",
-                Start = new DateTimePeriod(DateTime.Today.AddHours(15), true),
-                End = new DateTimePeriod(DateTime.Today.AddHours(16), true),
-                Summary = "Neu, Hans",
-                Description = "Bezeichnung: Massage",
-                LastModified = DateTime.Now,
-            }));
+            AddMassage(path, "unknown-patient", "Neu, Hans");
             AppLauncher.Synchronize(link);
             var appointment = (int)Host.Execute("SELECT id FROM behandlungstermin WHERE bemerkung = 'Unbestimmter Patient: Neu, Hans'");
 
