@@ -8,7 +8,7 @@
 set -eu
 repo=$(cd "$(dirname "$0")" && pwd)
 host=${KALENDERSYNC_HOST:-$repo/run/host}
-out=$repo/001_MimeNexKalenderSync/bin/Debug/net48
+out=$repo/MimeNex.KalenderSync/bin/Debug/net48
 
 if [ ! -f "$out/KalenderSync.exe" ] || [ ! -f "$repo/stubs/JetDatabase/bin/Debug/net48/JetDatabase.dll" ]; then
   dotnet build "$repo/KalenderSync.slnx" -v q -nologo >&2
