@@ -87,8 +87,8 @@ namespace MimeNex.IO {
             }
             // Every byte but the last contributes 8 bits. The last contributes the rest from its
             // high end.
-            foreach (var i in bytes) {
-                WriteByte(i, Math.Min(count, 8));
+            foreach (var b in bytes) {
+                WriteByte(b, Math.Min(count, 8));
                 count -= 8;
                 if (count <= 0) {
                     break;
