@@ -60,14 +60,14 @@ namespace MimeNex.Configuration
 						return ConfigBase<TConfig, TContext>.instance;
 					}
 					// コンフィグを読み込む
-					var searchedCfg = ConfigManager.LoadFile<TConfig>(context.Directory, context.FileName);
-					if (searchedCfg == null)
+					var directoryCfg = ConfigManager.LoadFile<TConfig>(context.Directory, context.FileName);
+					if (directoryCfg == null)
 					{
-						searchedCfg = (TConfig)Activator.CreateInstance(typeof(TConfig));
+						directoryCfg = (TConfig)Activator.CreateInstance(typeof(TConfig));
 					}
 					// The directory is left null here, so SaveFile falls back to
 					// context.Directory.
-					ConfigBase<TConfig, TContext>.instance = searchedCfg;
+					ConfigBase<TConfig, TContext>.instance = directoryCfg;
 				}
 				return ConfigBase<TConfig, TContext>.instance;
 			}
