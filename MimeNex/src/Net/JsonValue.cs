@@ -21,9 +21,9 @@ namespace MimeNex.Net {
         /// Private, so values are only built through the implicit conversions and Null; Type always
         /// matches the runtime type held in Value.
         /// </summary>
-        private JsonValue(JsonValueType type, object obj) {
+        private JsonValue(JsonValueType type, object value) {
             this.Type = type;
-            this.Value = obj;
+            this.Value = value;
         }
 
         /// <summary>
