@@ -38,7 +38,7 @@ namespace MimeNex.Configuration
 		/// </summary>
 		/// <typeparam name="T">コンフィグの型</typeparam>
 		/// <param name="directory">ディレクトリ</param>
-		/// <param name="filename">ファイル名</param>
+		/// <param name="fileName">ファイル名</param>
 		/// <returns>コンフィグ</returns>
 		public static T LoadFile<T>(string directory, string fileName) where T : class, new()
 		{
@@ -81,7 +81,7 @@ namespace MimeNex.Configuration
 		/// </summary>
 		/// <param name="obj">コンフィグ</param>
 		/// <param name="directory">ディレクトリ</param>
-		/// <param name="filename">ファイル名</param>
+		/// <param name="fileName">ファイル名</param>
 		public static void SaveFile(object obj, string directory, string fileName)
 		{
 			if (directory == null)
