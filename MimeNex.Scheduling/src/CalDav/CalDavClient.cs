@@ -23,7 +23,7 @@ namespace MimeNex.Scheduling.CalDav {
 			this.encoding = encoding;
 			// An empty header means no Authorization header is sent.
 			this.authHeader = "";
-			// Never read in the code shown, so requests use the HttpWebRequest default timeout.
+			// Never read, so requests use the HttpWebRequest default timeout.
 			this.Timeout = 30;
 		}
 

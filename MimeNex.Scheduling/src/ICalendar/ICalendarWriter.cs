@@ -28,7 +28,7 @@ namespace MimeNex.Scheduling.ICalendar
         public ICalendarWriter (TextWriter textWriter)
         {
             // Every character goes through the FoldingWriter with a 75 limit, so long content
-            // lines are folded as the opening notes say.
+            // lines are folded.
             this.textWriter = new FoldingWriter (textWriter, MaxBytesPerLine);
         }
         
