@@ -164,20 +164,20 @@ namespace MimeNex.Scheduling.ICalendar
             {
                 if (includedPeriods.Count != 0)
                 {
-                    var d2 = includedPeriods.FirstOrDefault(x => x.Start > previousDateTime && x.Start <= nextDateTime);
-                    if (d2 != null)
+                    var includedPeriod = includedPeriods.FirstOrDefault(x => x.Start > previousDateTime && x.Start <= nextDateTime);
+                    if (includedPeriod != null)
                     {
                         // The recurring datetime is put back for the next call, and is not
                         // counted yet, unless the included period falls on the same instant, in
                         // which case both are the same occurrence.
-                        if (d2.Start != nextDateTime)
+                        if (includedPeriod.Start != nextDateTime)
                         {
                             queue.AddLast(nextDateTime);
                             counter--;
                         }
                         // An included period with zero duration is a bare start time and takes on
                         // the event's duration.
-                        nextPeriod = d2.Duration == TimeSpan.Zero ? new DateTimePeriod(d2.Start, duration) : d2;
+                        nextPeriod = includedPeriod.Duration == TimeSpan.Zero ? new DateTimePeriod(includedPeriod.Start, duration) : includedPeriod;
                         return true;
                     }
                 }
@@ -188,10 +188,10 @@ namespace MimeNex.Scheduling.ICalendar
             // in order.
             if (includedPeriods.Count != 0)
             {
-                var d1 = includedPeriods.FirstOrDefault(x => x.Start > previousDateTime);
-                if (d1 != null)
+                var includedPeriod = includedPeriods.FirstOrDefault(x => x.Start > previousDateTime);
+                if (includedPeriod != null)
                 {
-                    nextPeriod = d1.Duration == TimeSpan.Zero ? new DateTimePeriod(d1.Start, duration) : d1;
+                    nextPeriod = includedPeriod.Duration == TimeSpan.Zero ? new DateTimePeriod(includedPeriod.Start, duration) : includedPeriod;
                     return true;
                 }
             }
