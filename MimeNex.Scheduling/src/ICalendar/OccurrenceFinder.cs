@@ -580,13 +580,13 @@ namespace MimeNex.Scheduling.ICalendar
                 {
                     // Running count of days in the year before each month, used to turn a day of
                     // the month into a day of the year.
-                    var daysType = 0;
+                    var daysBeforeMonth = 0;
                     for (int month = 1; month <= 12; month++)
                     {
                         var daysInMonth = DateTime.DaysInMonth(startOfYear.Year, month);
                         foreach (var day in GetDaysOfMonth(daysInMonth))
-                            days.Add(daysType + day);
-                        daysType += daysInMonth;
+                            days.Add(daysBeforeMonth + day);
+                        daysBeforeMonth += daysInMonth;
                     }
                     days = days.Distinct().OrderBy(v => v).ToList();
                 }
