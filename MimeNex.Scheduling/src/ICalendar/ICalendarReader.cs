@@ -371,14 +371,14 @@ namespace MimeNex.Scheduling.ICalendar
         {
             // TextReader.Read returns -1 at end of stream; any other result is a single UTF-16
             // code unit.
-            var num = textReader.Read();
-            if (num == -1)
+            var value = textReader.Read();
+            if (value == -1)
             {
                 c = '\0';
                 return false;
             }
 
-            c = (char)num;
+            c = (char)value;
             return true;
         }
         #endregion
