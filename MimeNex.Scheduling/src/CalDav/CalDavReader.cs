@@ -48,7 +48,7 @@ namespace MimeNex.Scheduling.CalDav {
 		/// </summary>
 		public List<CalDavResource> ReadMultistatus() {
 			var resources = new List<CalDavResource>();
-			var resource = null as CalDavResource;
+			CalDavResource resource = null;
 			var skipped = false;
 
 			// After a skip the reader already stands on the next node, which is not read past.
