@@ -148,8 +148,8 @@ namespace MimeNex.Scheduling.ICalendar
         private ICalendarProperty ReadProperty()
         {
             var pr = new ICalendarProperty();
-            var n = "";
-            List<string> v = null;
+            var parameterName = "";
+            List<string> parameterValues = null;
             Token t;
             while ((t = ReadToken()) != null)
             {
@@ -159,28 +159,28 @@ namespace MimeNex.Scheduling.ICalendar
                 }
                 else if (t.Type == TokenType.ParameterName)
                 {
-                    if (v != null)
+                    if (parameterValues != null)
                     {
                         // A parameter is stored only when the next parameter name or the value
                         // begins, because its value list is collected across several tokens. A
                         // repeated parameter name throws from Dictionary.Add.
-                        pr.Parameters.Add(n, v);
+                        pr.Parameters.Add(parameterName, parameterValues);
                     }
 
-                    n = t.Value;
-                    v = new List<string>();
+                    parameterName = t.Value;
+                    parameterValues = new List<string>();
                 }
                 else if (t.Type == TokenType.ParameterValue)
                 {
                     // Parameter values arrive one per token, so a list like ROLE=A,B becomes two
                     // entries.
-                    v.Add(t.Value);
+                    parameterValues.Add(t.Value);
                 }
                 else if (t.Type == TokenType.Value)
                 {
-                    if (v != null)
+                    if (parameterValues != null)
                     {
-                        pr.Parameters.Add(n, v);
+                        pr.Parameters.Add(parameterName, parameterValues);
                     }
 
                     pr.Value = t.Value;
