@@ -70,7 +70,7 @@ namespace MimeNex.Windows.Forms
             var button = e.Control as RadioButton;
             if (button != null)
             {
-                button.CheckedChanged += CheckBox_CheckedChanged;
+                button.CheckedChanged += RadioButton_CheckedChanged;
             }
         }
 
@@ -84,7 +84,7 @@ namespace MimeNex.Windows.Forms
                 // SelectedValueChanged.
                 if (button.Checked)
                     button.Checked = false;
-                button.CheckedChanged -= CheckBox_CheckedChanged;
+                button.CheckedChanged -= RadioButton_CheckedChanged;
             }
         }
 
@@ -96,7 +96,7 @@ namespace MimeNex.Windows.Forms
 
         public event EventHandler SelectedValueChanged;
 
-        private void CheckBox_CheckedChanged(object sender, EventArgs e)
+        private void RadioButton_CheckedChanged(object sender, EventArgs e)
         {
             var button = sender as RadioButton;
             if (button != null)
