@@ -46,17 +46,17 @@ namespace MimeNex.Windows.Forms
             {
                 if (value)
                 {
-                    IContainerControl c = LinkedControl.GetContainerControl();
-                    if (c == LinkedControl || c.ActiveControl == LinkedControl)
+                    IContainerControl container = LinkedControl.GetContainerControl();
+                    if (container == LinkedControl || container.ActiveControl == LinkedControl)
                     {
                         // removing focus from linked control
-                        c.ActiveControl = null;
+                        container.ActiveControl = null;
                     }
-                    var f = LinkedControl as Form;
-                    if (f != null && f.Menu != null)
+                    var form = LinkedControl as Form;
+                    if (form != null && form.Menu != null)
                     {
                         // disabling menu bar items
-                        foreach (var item in f.Menu.MenuItems.Cast<MenuItem>())
+                        foreach (var item in form.Menu.MenuItems.Cast<MenuItem>())
                         {
                             if (item.Enabled)
                             {
