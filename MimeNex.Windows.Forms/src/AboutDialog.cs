@@ -40,8 +40,8 @@ namespace MimeNex.Windows.Forms
     {
       // Entries are appended in the order given, with no duplicate check. Entries added after
       // construction still show up the next time the link is clicked.
-      foreach (string i in thirdParty.GetInfos())
-        thirdPartyInfos.Add(i);
+      foreach (string info in thirdParty.GetInfos())
+        thirdPartyInfos.Add(info);
     }
 
     // Private Methods (4) 
