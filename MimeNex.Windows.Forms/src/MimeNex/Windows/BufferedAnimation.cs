@@ -176,13 +176,13 @@ namespace MimeNex.Windows
                     return;
 
                 NativeMethods.RECT rc = new NativeMethods.RECT(this.control.ClientRectangle);
-                NativeMethods.BP_ANIMATIONPARAMS p = new NativeMethods.BP_ANIMATIONPARAMS();
+                NativeMethods.BP_ANIMATIONPARAMS animationParams = new NativeMethods.BP_ANIMATIONPARAMS();
                 // The API requires cbSize to be set to the marshalled size of the structure.
-                p.cbSize = (uint)Marshal.SizeOf(p);
-                p.style = NativeMethods.BP_ANIMATIONSTYLE.LINEAR;
+                animationParams.cbSize = (uint)Marshal.SizeOf(animationParams);
+                animationParams.style = NativeMethods.BP_ANIMATIONSTYLE.LINEAR;
                 // An unchanged state gives duration 0, so the frame switches at once. With no
                 // callback, going from state 0 to state 1 takes 500 ms.
-                p.dwDuration = (uint)(newState != this.currentState
+                animationParams.dwDuration = (uint)(newState != this.currentState
                     ? this.GetDuration(this.currentState, newState)
                     : 0);
                 IntPtr fromDC, toDC;
@@ -192,7 +192,7 @@ namespace MimeNex.Windows
                   ref rc,
                   NativeMethods.BP_BUFFERFORMAT.COMPATIBLEBITMAP,
                   IntPtr.Zero,
-                  ref p,
+                  ref animationParams,
                   out fromDC,
                   out toDC);
                 // If no animation handle is returned, the control is drawn directly in its current
