@@ -96,14 +96,14 @@ namespace MimeNex.KalenderSync.Providers
 
 		public override Dictionary<string, RemoteEvent> LoadEvents(IEnumerable<string> ids)
 		{
-			var states = new Dictionary<string, RemoteEvent>();
+			var events = new Dictionary<string, RemoteEvent>();
 			foreach(var calendarEvents in ReadEvents())
 			{
 				var id = GetMainEvent(calendarEvents).Uid;
 				if (ids.Contains(id))
-					states.Add(id, new RemoteEvent(calendarEvents.Select(x => new ICalendarEvent(x))));
+					events.Add(id, new RemoteEvent(calendarEvents.Select(x => new ICalendarEvent(x))));
 			}
-			return states;
+			return events;
 		}
 
 		public override string AddEvent(RemoteEvent remoteEvent)
