@@ -598,8 +598,8 @@ namespace MimeNex.KalenderSync
                         // event state.
                         if (this.appointmentsWithoutUpdatesByRemoteId.TryGetValue(remoteId, out var unchangedAppointments))
                         {
-                            foreach (var unchangedAppointent in unchangedAppointments)
-                                this.appointmentsForStateUpdatesByRemoteId.AddToList(remoteId, unchangedAppointent);
+                            foreach (var unchangedAppointment in unchangedAppointments)
+                                this.appointmentsForStateUpdatesByRemoteId.AddToList(remoteId, unchangedAppointment);
                         }
                     }
                     catch (Exception ex)
