@@ -59,7 +59,7 @@ namespace MimeNex.KalenderSync
         {
             bool success = true;
             // Load may narrow the mode for this run; the next run starts from the configured one.
-            var interfaceMode = this.interfaceMode;
+            var configuredMode = this.interfaceMode;
 
             try
             {
@@ -98,7 +98,7 @@ namespace MimeNex.KalenderSync
                     UpdateSyncedRemoteIds(limitPeriod, success);
 
                 // Clean-up, also after a failed run, so the next run starts from empty work lists
-                this.interfaceMode = interfaceMode;
+                this.interfaceMode = configuredMode;
                 this.appointmentsForStateUpdatesByRemoteId.Clear();
                 this.appointmentsWithoutUpdatesByRemoteId.Clear();
                 this.appointmentsForRemoteUpdatesByRemoteId.Clear();
