@@ -156,20 +156,20 @@ namespace MimeNex.KalenderSync
         {
             base.OnFormClosed(e);
 
-            int currentTasInterval;
+            int currentTaskInterval;
             using (Scheduler scheduler = new Scheduler(this.currentUserName, this.currentUserSid))
             {
-                currentTasInterval = (int)scheduler.GetTaskInterval().TotalMinutes;
+                currentTaskInterval = (int)scheduler.GetTaskInterval().TotalMinutes;
             }
 
             // Elevation is needed only when the schedule really changes. Either automatic sync was
             // switched on or off, or a task exists and its interval differs from the box. Example:
             // task at 10, box at 15 and checked gives true. No task and unchecked gives false,
             // whatever the box shows.
-            bool change = (currentTasInterval != 0 != this.autoCheckBox.Checked) || (currentTasInterval != 0 && currentTasInterval != (int)this.intervalMinutesBox.Value);
+            bool change = (currentTaskInterval != 0 != this.autoCheckBox.Checked) || (currentTaskInterval != 0 && currentTaskInterval != (int)this.intervalMinutesBox.Value);
             // The variable is reused as the requested interval. 0 means no automatic sync, the
             // same way BindControls reads an interval of 0 as "off".
-            currentTasInterval = this.autoCheckBox.Checked ? (int)this.intervalMinutesBox.Value : 0;
+            currentTaskInterval = this.autoCheckBox.Checked ? (int)this.intervalMinutesBox.Value : 0;
 
             if (change)
             {
@@ -183,7 +183,7 @@ namespace MimeNex.KalenderSync
                     startInfo.FileName = App.FullPath;
                     // The user name and SID are passed along so the elevated process, which may
                     // run under an administrator account, schedules the task for this user.
-                    startInfo.Arguments = $"schedule \"{this.currentUserName}\" \"{this.currentUserSid}\" {currentTasInterval.ToString()}";
+                    startInfo.Arguments = $"schedule \"{this.currentUserName}\" \"{this.currentUserSid}\" {currentTaskInterval.ToString()}";
                     // The "runas" verb brings up the UAC prompt. If the user declines,
                     // Process.Start throws and the catch below only logs it, so the schedule stays
                     // as it was.
