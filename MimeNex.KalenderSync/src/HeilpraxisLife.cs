@@ -33,7 +33,7 @@ namespace MimeNex.KalenderSync
 			string systemDatabase = ini.GetString("Connection", "SystemDatabase", "");
 			string userId = ini.GetString("Connection", "UserID", "");
 			string password = ini.GetString("Connection", "Password", "");
-			string pwX = "<database-password>";
+			string databasePassword = "<database-password>";
 
 			if (!Path.IsPathRooted(dataSource))
 				dataSource = Path.Combine(configDir, dataSource);
@@ -49,8 +49,8 @@ namespace MimeNex.KalenderSync
 			if (password.Length != 0)
 				connectionString += "Password=" + password + ";";
 
-			if (pwX.Length != 0)
-				connectionString += "Jet OLEDB:Database Password=" + pwX + ";";
+			if (databasePassword.Length != 0)
+				connectionString += "Jet OLEDB:Database Password=" + databasePassword + ";";
 
 			return Database.Create(connectionString);
 		}
