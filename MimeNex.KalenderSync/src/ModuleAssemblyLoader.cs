@@ -26,9 +26,9 @@ public static class ModuleAssemblyLoader
     };
   }
 
-  private static Assembly ResolveAssembly(string simpleName)
+  private static Assembly ResolveAssembly(string fullName)
   {
-    string assemblyName = new AssemblyName(simpleName).Name;
+    string assemblyName = new AssemblyName(fullName).Name;
     Assembly assembly;
     if (!cachedAssemblies.TryGetValue(assemblyName, out assembly)) {
         string assemblyPath = GetAssemblyPath(assemblyName);
