@@ -83,7 +83,7 @@ namespace MimeNex.KalenderSync
 
         private void EraseDuplicateRemoteEvents(DateTimePeriod limitPeriod)
         {
-            Dictionary<DateTime, List<DateTime>> appointments = new Dictionary<DateTime, List<DateTime>>();
+            Dictionary<DateTime, List<DateTime>> endTimesByStartTime = new Dictionary<DateTime, List<DateTime>>();
             List<String> remoteUids = new List<String>(calendarProvider.LoadEventStates(limitPeriod).Keys);
 
             foreach (KeyValuePair<String, RemoteEvent> item in calendarProvider.LoadEvents(remoteUids))
@@ -96,7 +96,7 @@ namespace MimeNex.KalenderSync
                 {
                     foreach (RemoteEventInfo remoteEventInfo in remoteEvent.GetRecurrenceInfos(limitPeriod))
                     {
-                        appointments.AddToList(remoteEventInfo.Period.Start, remoteEventInfo.Period.End);
+                        endTimesByStartTime.AddToList(remoteEventInfo.Period.Start, remoteEventInfo.Period.End);
                     }
                 }
             }
@@ -112,7 +112,7 @@ namespace MimeNex.KalenderSync
 
                     // A single event whose start and end match an already collected period is
                     // removed; the first one seen is kept.
-                    if (appointments.AnyInList(remoteEventInfo.Period.Start, x => x == remoteEventInfo.Period.End))
+                    if (endTimesByStartTime.AnyInList(remoteEventInfo.Period.Start, x => x == remoteEventInfo.Period.End))
                     {
                         try
                         {
@@ -128,7 +128,7 @@ namespace MimeNex.KalenderSync
                         continue;
                     }
 
-                    appointments.AddToList(remoteEventInfo.Period.Start, remoteEventInfo.Period.End);
+                    endTimesByStartTime.AddToList(remoteEventInfo.Period.Start, remoteEventInfo.Period.End);
                 }
             }
         }
