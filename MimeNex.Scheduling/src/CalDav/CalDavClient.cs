@@ -62,7 +62,7 @@ namespace MimeNex.Scheduling.CalDav {
 		private string GetDavHeader() {
 			try {
 				using (var response = SendRequest("OPTIONS", "")) {
-					if ((int)response.StatusCode == 200 || (int)response.StatusCode == 204) {
+					if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.NoContent) {
 						return response.Headers["DAV"];
 					}
 				}
@@ -94,7 +94,7 @@ namespace MimeNex.Scheduling.CalDav {
 				// HEAD fetches the ETag without downloading the body. The surrounding quotes are
 				// removed so the tag matches the form GetCalendarETags returns.
 				using (var response = SendRequest("HEAD", path)) {
-					if ((int)response.StatusCode == 200 || (int)response.StatusCode == 204) {
+					if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.NoContent) {
 						var eTag = response.Headers["ETag"];
 						if (eTag != null) {
 							return eTag.Trim('\"');
@@ -184,7 +184,7 @@ namespace MimeNex.Scheduling.CalDav {
 		/// </summary>
 		public ICalendarObject GetCalendar(string path) {
 			using (var response = SendRequest("GET", path)) {
-				if ((int)response.StatusCode == 200) {
+				if (response.StatusCode == HttpStatusCode.OK) {
 					if (response.ContentType.Contains("text/calendar")) {
 						using (var reader = new ICalendarReader(response.GetResponseStream(), encoding)) {
 							return reader.Read();
@@ -253,10 +253,10 @@ namespace MimeNex.Scheduling.CalDav {
 					// A create succeeds only with 201. An update succeeds with 200 or 204, or with
 					// 201 from servers that answer every PUT with it.
 					if (string.IsNullOrEmpty(eTag)) {
-						return ((int)response.StatusCode == 201);
+						return (response.StatusCode == HttpStatusCode.Created);
 					}
 					else {
-						return (((int)response.StatusCode == 200) || ((int)response.StatusCode == 204) || ((int)response.StatusCode == 201));
+						return ((response.StatusCode == HttpStatusCode.OK) || (response.StatusCode == HttpStatusCode.NoContent) || (response.StatusCode == HttpStatusCode.Created));
 					}
 				}
 			}
@@ -265,7 +265,7 @@ namespace MimeNex.Scheduling.CalDav {
 					// 412 means the precondition failed: the object already exists on create, or
 					// the ETag no longer matches on update. It is reported as false. Any other
 					// error is rethrown.
-					if (response != null && (int)response.StatusCode == 412) {
+					if (response != null && response.StatusCode == HttpStatusCode.PreconditionFailed) {
 						return false;
 					}
 				}
@@ -279,7 +279,7 @@ namespace MimeNex.Scheduling.CalDav {
 		public bool RemoveCalendar(string path, string eTag = "*") {
 			try {
 				using (var response = SendDeleteRequest(path, eTag)) {
-					return ((int)response.StatusCode == 200 || (int)response.StatusCode == 202 || (int)response.StatusCode == 204);
+					return (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Accepted || response.StatusCode == HttpStatusCode.NoContent);
 				}
 			}
 			catch (WebException ex) {
@@ -287,7 +287,7 @@ namespace MimeNex.Scheduling.CalDav {
 					if (response != null) {
 						// A missing object (404) or a stale ETag (412) returns false. Other errors
 						// propagate.
-						if ((int)response.StatusCode == 404 || (int)response.StatusCode == 412) {
+						if (response.StatusCode == HttpStatusCode.NotFound || response.StatusCode == HttpStatusCode.PreconditionFailed) {
 							return false;
 						}
 					}
