@@ -85,6 +85,9 @@ namespace MimeNex.Tests.Core
                             if (line.StartsWith("Content-Length:"))
                                 length = int.Parse(line.Substring(15));
                         reader.ReadBlock(new char[length], 0, length);
+                        // Mono finishes the client's write on another thread; closing at once can
+                        // abort it before it has ended.
+                        Thread.Sleep(1000);
                         if (answer != null)
                             client.GetStream().Write(Encoding.ASCII.GetBytes(answer), 0, answer.Length);
                     }
